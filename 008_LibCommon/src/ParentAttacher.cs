@@ -1,0 +1,19 @@
+using System.Diagnostics;
+
+namespace LibCommon;
+
+public abstract class ParentAttacher
+{
+    public static void CloseWithParent()
+    {
+        var args = Environment.GetCommandLineArgs();
+        var pIdIndex = Array.IndexOf(args, "--manager-pid");
+        if (pIdIndex == -1) return;
+        if (args.Length <= pIdIndex + 1) return;
+        var success = int.TryParse(args[pIdIndex + 1], out var pId);
+        if (!success) return;
+        var process = Process.GetProcessById(pId);
+        process.EnableRaisingEvents = true;
+        process.Exited += (_, _) => Environment.Exit(0);
+    }
+}
