@@ -1,0 +1,8 @@
+namespace LibLicenseHost
+{
+    public enum LicenseBindingType
+    {
+        ByDongle,
+        ByFingerprint,
+    }
+}
