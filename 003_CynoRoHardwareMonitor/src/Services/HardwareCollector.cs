@@ -204,11 +204,11 @@ public class HardwareCollector : IDisposable
                     snapshot.Cpus.Add(new CpuSnapshot(
                         HardwareId: hwId,
                         Name: hardware.Name,
-                        LogicalCoreCount: Environment.ProcessorCount,
-                        CollectedAt: now,
-                        CpuLoad: cpuLoad,
-                        CpuTemp: cpuTemp,
-                        CpuTemps: coreTemps
+                        ThreadCount: Environment.ProcessorCount,
+                        ObservedAt: now,
+                        LoadPercentage: cpuLoad,
+                        TemperatureInC: cpuTemp,
+                        ThreadLoadPercentages: coreTemps
                     ));
                 }
                 else if (hardware.HardwareType == HardwareType.Memory)
@@ -263,11 +263,11 @@ public class HardwareCollector : IDisposable
                     snapshot.Rams.Add(new RamSnapshot(
                         HardwareId: hwId,
                         Name: hardware.Name,
-                        Total: total,
-                        CollectedAt: now,
-                        MemLoad: memLoad,
-                        Used: used,
-                        Available: available
+                        MemoryTotalB: total,
+                        ObservedAt: now,
+                        LoadPercentage: memLoad,
+                        UsedB: used,
+                        FreeB: available
                     ));
                 }
                 else if (hardware.HardwareType == HardwareType.GpuNvidia ||
@@ -366,14 +366,14 @@ public class HardwareCollector : IDisposable
                         HardwareId: hwId,
                         Name: hardware.Name,
                         Brand: brand,
-                        GpuMemoryTotal: memoryTotal,
-                        CollectedAt: now,
-                        GpuTemp: temp,
-                        GpuLoad: RoundPercentage(coreLoad),
-                        GpuMemoryUsed: used,
-                        GpuMemoryFree: free,
-                        GpuBandwidthRx: rxSpeed,
-                        GpuBandwidthTx: txSpeed
+                        MemoryTotalB: memoryTotal,
+                        ObservedAt: now,
+                        TemperatureInC: temp,
+                        LoadPercentage: RoundPercentage(coreLoad),
+                        UsedB: used,
+                        FreeB: free,
+                        DataRxB: rxSpeed,
+                        DataTxB: txSpeed
                     ));
                 }
                 else if (hardware.HardwareType == HardwareType.Network)
@@ -405,9 +405,9 @@ public class HardwareCollector : IDisposable
                     snapshot.Networks.Add(new NetworkSnapshot(
                         HardwareId: hwId,
                         Name: hardware.Name,
-                        CollectedAt: now,
-                        UploadSpeed: uploadSpeed,
-                        DownloadSpeed: downloadSpeed
+                        ObservedAt: now,
+                        UploadBps: uploadSpeed,
+                        DownloadBps: downloadSpeed
                     ));
                 }
                 else if (hardware.HardwareType == HardwareType.Storage)
@@ -454,10 +454,10 @@ public class HardwareCollector : IDisposable
                         HardwareId: hwId,
                         Name: hardware.Name,
                         SerialNumber: _serialByHardwareId.GetValueOrDefault(hwId, ""),
-                        CollectedAt: now,
-                        ReadRate: readRate,
-                        WriteRate: writeRate,
-                        Temperature: temp
+                        ObservedAt: now,
+                        ReadBps: readRate,
+                        WriteBps: writeRate,
+                        TemperatureInC: temp
                     ));
                 }
             }

@@ -4,7 +4,6 @@ using CynoRo.HardwareMonitor.Grpc.Gen;
 using CynoRo.HardwareMonitor.Models.Db;
 using CynoRo.HardwareMonitor.Models.Snapshots;
 using CynoRo.HardwareMonitor.Services.PrimaryDb;
-using CynoRo.HardwareMonitor.Services.SensorTree;
 using System.Collections.Concurrent;
 
 namespace CynoRo.HardwareMonitor.Services
