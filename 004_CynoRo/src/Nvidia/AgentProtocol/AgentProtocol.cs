@@ -53,3 +53,44 @@ public sealed record NvidiaAgentSyncPort(
     int PortIndex,
     string DirectionCode,
     bool HasError);
+
+/// <summary>
+/// The JSON options both ends of the agent pipe use. Members typed object (the response payload)
+/// are read back as JsonElement.
+/// </summary>
+public static class NvidiaAgentSerialization
+{
+    public static JsonSerializerOptions CreateSerializerOptions() =>
+        new(JsonSerializerDefaults.Web)
+        {
+            Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
+            UnknownTypeHandling = System.Text.Json.Serialization.JsonUnknownTypeHandling.JsonElement
+        };
+}
+
+/// <summary>
+/// The service's end of the agent pipe: an asynchronous byte-mode server stream with a single
+/// instance. On Windows authenticated users (the agent runs in the console user's session) may
+/// read and write it; elsewhere the pipe is a Unix domain socket.
+/// </summary>
+public sealed class NvidiaAgentNamedPipeFactory : INvidiaAgentTransportFactory
+{
+    public NamedPipeServerStream CreateServer(string pipeName)
+    {
+        if (OperatingSystem.IsWindows())
+        {
+            var security = new PipeSecurity();
+            security.AddAccessRule(new PipeAccessRule(
+                new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
+                PipeAccessRights.ReadWrite,
+                AccessControlType.Allow));
+            return NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte,
+                PipeOptions.Asynchronous, 0, 0, security);
+        }
+
+        return new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+    }
+
+    public NvidiaAgentJsonTransport CreateTransport(Stream stream, JsonSerializerOptions serializerOptions) =>
+        new(stream, serializerOptions);
+}

@@ -1,6 +1,6 @@
 namespace CynoRo.Nvidia.AgentProtocol;
 
 /// <summary>
-/// Response carrying a raw binary result as a Base64 string together with its text form.
+/// Request payload: an EDID as Base64 or as text, or a Mode (a sync mode, or a display mode as JSON).
 /// </summary>
-public sealed record NvidiaAgentPayload(string BinaryBase64, string Text);
+public sealed record NvidiaAgentPayload(string? BinaryBase64 = null, string? Text = null, string? Mode = null);
