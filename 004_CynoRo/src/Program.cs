@@ -24,6 +24,7 @@ try
     var builder = WebApplication.CreateBuilder(args);
 
     builder.Host.UseWindowsService();
+    if (OperatingSystem.IsWindows())
     builder.Logging.AddEventLog(new EventLogSettings
     {
         SourceName = "CynoRo.AdminService",

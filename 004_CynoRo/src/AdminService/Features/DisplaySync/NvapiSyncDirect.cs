@@ -62,10 +62,10 @@ internal static class NvapiSyncDirect
         if (!EnsureInitialized())
         {
             return new NvapiSyncQueryResult(
-                Success: false,
+                NvapiAvailable: false,
                 Error: _initializationError,
-                Adapters: Array.Empty<NvapiSyncDeviceInfo>(),
-                DisplayInfoByDisplayId: new Dictionary<uint, NvapiSyncDisplayInfo>());
+                Devices: Array.Empty<NvapiSyncDeviceInfo>(),
+                DisplaysById: new Dictionary<uint, NvapiSyncDisplayInfo>());
         }
 
         // Missing GSync entry points are reported as Success true with an Error text. Success
@@ -75,10 +75,10 @@ internal static class NvapiSyncDirect
             (_getControlParametersDelegate is null && _getControlParametersV1Delegate is null))
         {
             return new NvapiSyncQueryResult(
-                Success: true,
+                NvapiAvailable: true,
                 Error: "Required NVAPI GSync entry points are not available.",
-                Adapters: Array.Empty<NvapiSyncDeviceInfo>(),
-                DisplayInfoByDisplayId: new Dictionary<uint, NvapiSyncDisplayInfo>());
+                Devices: Array.Empty<NvapiSyncDeviceInfo>(),
+                DisplaysById: new Dictionary<uint, NvapiSyncDisplayInfo>());
         }
 
         // The buffer is sized for up to NvapiMaxGsyncDevices (4) boards. The count is passed in as
@@ -92,19 +92,19 @@ internal static class NvapiSyncDirect
         if (enumStatus == NvapiNvidiaDeviceNotFound || deviceCount == 0)
         {
             return new NvapiSyncQueryResult(
-                Success: true,
+                NvapiAvailable: true,
                 Error: null,
-                Adapters: Array.Empty<NvapiSyncDeviceInfo>(),
-                DisplayInfoByDisplayId: new Dictionary<uint, NvapiSyncDisplayInfo>());
+                Devices: Array.Empty<NvapiSyncDeviceInfo>(),
+                DisplaysById: new Dictionary<uint, NvapiSyncDisplayInfo>());
         }
 
         if (enumStatus != NvapiOk)
         {
             return new NvapiSyncQueryResult(
-                Success: true,
+                NvapiAvailable: true,
                 Error: "NvAPI_GSync_EnumSyncDevices failed: " + DescribeStatus(enumStatus) + ".",
-                Adapters: Array.Empty<NvapiSyncDeviceInfo>(),
-                DisplayInfoByDisplayId: new Dictionary<uint, NvapiSyncDisplayInfo>());
+                Devices: Array.Empty<NvapiSyncDeviceInfo>(),
+                DisplaysById: new Dictionary<uint, NvapiSyncDisplayInfo>());
         }
 
         var deviceInfos = new List<NvapiSyncDeviceInfo>((int)deviceCount);
@@ -143,7 +143,7 @@ internal static class NvapiSyncDirect
 
             deviceInfos.Add(new NvapiSyncDeviceInfo(
                 DeviceId: $"gsync:{index + 1}:{deviceHandle.ToInt64():X}",
-                AdapterOrdinal: index + 1,
+                DeviceIndex: index + 1,
                 BoardId: capabilityStatus == NvapiOk ? capabilities.BoardId : 0,
                 SyncModeCode: syncModeCode,
                 SyncSourceCode: syncSourceCode,
@@ -164,15 +164,15 @@ internal static class NvapiSyncDirect
                     DisplayId: display.DisplayId,
                     SyncRoleCode: display.SyncRoleCode,
                     SyncStateCode: display.SyncStateCode,
-                    ParentDeviceId: $"gsync:{index + 1}:{deviceHandle.ToInt64():X}");
+                    DeviceId: $"gsync:{index + 1}:{deviceHandle.ToInt64():X}");
             }
         }
 
         return new NvapiSyncQueryResult(
-            Success: true,
+            NvapiAvailable: true,
             Error: null,
-            Adapters: deviceInfos,
-            DisplayInfoByDisplayId: displayInfoByDisplayId);
+            Devices: deviceInfos,
+            DisplaysById: displayInfoByDisplayId);
     }
 
     private static string? FormatFirmwareVersion(NvGSyncCapabilities capabilities)
@@ -502,7 +502,7 @@ internal static class NvapiSyncDirect
             // without signal, and records the status as its Error.
             var status = _getSyncStatusDelegate(deviceHandle, gpu.PhysicalGpuHandle, ref syncStatus);
             statuses.Add(new NvapiGpuSyncInfo(
-                GpuHandle: gpu.PhysicalGpuHandle,
+                PhysicalGpuHandle: gpu.PhysicalGpuHandle,
                 IsSynced: status == NvapiOk && syncStatus.IsSynced,
                 IsSyncSignalAvailable: status == NvapiOk && syncStatus.IsSyncSignalAvailable,
                 Error: status == NvapiOk ? null : DescribeStatus(status)));
@@ -1222,9 +1222,9 @@ internal static class NvapiSyncDirect
             };
 
             ports.Add(new NvapiSyncPortInfo(
-                PortNumber: index + 1,
+                PortIndex: index + 1,
                 DirectionCode: direction,
-                EthernetConnected: parameters.Rj45Ethernet[index] != 0));
+                HasError: parameters.Rj45Ethernet[index] != 0));
         }
 
         return ports;
@@ -1555,9 +1555,17 @@ internal static class NvapiSyncDirect
     {
         // The NVAPI DLL name depends on process bitness: nvapi64.dll for 64-bit processes and
         // nvapi.dll for 32-bit ones. Both export nvapi_QueryInterface.
-        return Environment.Is64BitProcess
-            ? NvApi64QueryInterface(functionId)
-            : NvApi32QueryInterface(functionId);
+        // Without the DLL (no NVIDIA driver) every function reads as missing: NVAPI unavailable.
+        try
+        {
+            return Environment.Is64BitProcess
+                ? NvApi64QueryInterface(functionId)
+                : NvApi32QueryInterface(functionId);
+        }
+        catch (DllNotFoundException)
+        {
+            return IntPtr.Zero;
+        }
     }
 
     private static uint MakeVersion<T>(uint version) where T : struct

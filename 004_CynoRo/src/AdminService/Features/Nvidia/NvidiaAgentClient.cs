@@ -31,7 +31,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
     private readonly SemaphoreSlim _sync = new(1, 1);
     private NamedPipeServerStream? _pipeServer;
     private NvidiaAgentJsonTransport? _transport;
-    private Process? _agentProcess;
+    private System.Diagnostics.Process? _agentProcess;
     private int _managerPid;
     private int _consecutiveLaunchFailures;
     private int _disposed;
@@ -566,7 +566,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
         }
     }
 
-    private static bool HasAgentProcessExited(Process process)
+    private static bool HasAgentProcessExited(System.Diagnostics.Process process)
     {
         try
         {
@@ -638,6 +638,10 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
 
             await connection.WriteAsync(request, agentCancellationToken).ConfigureAwait(false);
             response = await connection.ReadAsync<NvidiaAgentResponse>(agentCancellationToken).ConfigureAwait(false);
+            if (request.Command is "apply" or "unload" or "set-display-mode")
+            {
+                _lastDisplaySnapshotTime = DateTime.MinValue;
+            }
         }
         catch (OperationCanceledException)
         {

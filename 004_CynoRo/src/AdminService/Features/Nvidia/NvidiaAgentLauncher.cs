@@ -116,7 +116,7 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
                 CreateNoWindow = false
             };
 
-            var process = Process.Start(startInfo);
+            var process = System.Diagnostics.Process.Start(startInfo);
             if (process is null)
             {
                 _logger.LogWarning("Failed to start NVIDIA agent with dotnet watch.");
@@ -209,7 +209,7 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
 
     internal static class UserSessionProcessLauncher
     {
-        public static bool TryLaunch(string executablePath, string arguments, out Process? process, out string? error)
+        public static bool TryLaunch(string executablePath, string arguments, out System.Diagnostics.Process? process, out string? error)
         {
             process = null;
             error = null;
@@ -309,7 +309,7 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
             {
                 // GetProcessById throws if the agent has already exited; the exception propagates
                 // out of TryLaunch once the finally block has closed the handles.
-                process = Process.GetProcessById(unchecked((int)processInformation.dwProcessId));
+                process = System.Diagnostics.Process.GetProcessById(unchecked((int)processInformation.dwProcessId));
                 return true;
             }
             finally
@@ -369,4 +369,4 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
 /// </summary>
 /// <param name="Process">The launched NVIDIA agent process instance.</param>
 /// <param name="LaunchedViaUserSession">True when the process was started into an interactive user session.</param>
-public sealed record NvidiaAgentLaunchResult(Process Process, bool LaunchedViaUserSession);
+public sealed record NvidiaAgentLaunchResult(System.Diagnostics.Process Process, bool LaunchedViaUserSession);

@@ -307,7 +307,7 @@ public sealed class NvidiaGrpcService : NvidiaService.NvidiaServiceBase
         {
             DisplayId = display.DisplayId,
             DisplayName = display.DisplayName ?? string.Empty,
-            Connection = new DisplayConnectionState
+            Connection = new CynoRo.AdminService.Grpc.DisplayConnectionState
             {
                 IsConnected = display.Connection.IsConnected,
                 IsAvailable = display.Connection.IsAvailable,

@@ -1,0 +1,113 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Grpc.Net.Client;
+
+namespace CynoRo.AdminService.Tests;
+
+/// <summary>
+/// Starts the built admin service once for all tests (it is single-instance) on a free loopback
+/// port, in Development, from its project folder as `dotnet run` does, and ends it afterwards.
+/// </summary>
+public sealed class AdminServiceFixture : IAsyncLifetime
+{
+    public static readonly string ServiceDirectory = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../004_CynoRo"));
+
+    private readonly StringBuilder _output = new();
+    private Process? _service;
+
+    public string TempDirectory { get; } = Directory.CreateTempSubdirectory("cynoro-admin-tests-").FullName;
+
+    public int Port { get; } = FreePort();
+
+    public GrpcChannel Channel { get; private set; } = null!;
+
+    public string Output
+    {
+        get { lock (_output) return _output.ToString(); }
+    }
+
+    public static int FreePort()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    /// <summary>Starts a copy of the service; its standard output and error go to <paramref name="output"/>.</summary>
+    public Process StartService(int port, StringBuilder output)
+    {
+        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')))!;
+        var startInfo = new ProcessStartInfo("dotnet")
+        {
+            WorkingDirectory = ServiceDirectory,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        startInfo.ArgumentList.Add(Path.Combine(ServiceDirectory, "bin", configuration, "net10.0", "CynoRo.AdminService.dll"));
+        startInfo.ArgumentList.Add($"--Kestrel:Endpoints:Http:Url=http://127.0.0.1:{port}");
+        startInfo.ArgumentList.Add($"--DisplaySync:SettingsFile={Path.Combine(TempDirectory, "display-sync.json")}");
+        startInfo.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
+
+        var process = Process.Start(startInfo)!;
+        DataReceivedEventHandler append = (_, e) => { if (e.Data is not null) lock (output) output.AppendLine(e.Data); };
+        process.OutputDataReceived += append;
+        process.ErrorDataReceived += append;
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        return process;
+    }
+
+    public static HttpClient CreateHttp2Client(int port) => new()
+    {
+        BaseAddress = new Uri($"http://127.0.0.1:{port}"),
+        DefaultRequestVersion = HttpVersion.Version20,
+        DefaultVersionPolicy = HttpVersionPolicy.RequestVersionExact,
+    };
+
+    public async Task InitializeAsync()
+    {
+        _service = StartService(Port, _output);
+        using var http = CreateHttp2Client(Port);
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (true)
+        {
+            try
+            {
+                (await http.GetAsync("/")).EnsureSuccessStatusCode();
+                break;
+            }
+            catch (HttpRequestException) when (DateTime.UtcNow < deadline && !_service.HasExited)
+            {
+                await Task.Delay(250);
+            }
+            catch (HttpRequestException ex)
+            {
+                throw new InvalidOperationException("The admin service did not start:\n" + Output, ex);
+            }
+        }
+
+        Channel = GrpcChannel.ForAddress($"http://127.0.0.1:{Port}");
+    }
+
+    public async Task DisposeAsync()
+    {
+        Channel?.Dispose();
+        if (_service is { HasExited: false })
+        {
+            _service.Kill(entireProcessTree: true);
+            await _service.WaitForExitAsync();
+        }
+
+        _service?.Dispose();
+        Directory.Delete(TempDirectory, recursive: true);
+    }
+}
+
+[CollectionDefinition(Name)]
+public sealed class AdminServiceCollection : ICollectionFixture<AdminServiceFixture>
+{
+    public const string Name = "Admin service";
+}
