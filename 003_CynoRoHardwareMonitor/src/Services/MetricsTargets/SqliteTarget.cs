@@ -34,8 +34,7 @@ public class SqliteTarget : IMetricsTarget
 
     /// <summary>
     /// Creates the parent directory when it is missing so the file can be created. A bare file name
-    /// has an empty directory, which is neither null nor an existing path, so CreateDirectory is
-    /// reached with an empty string.
+    /// has an empty directory: SQLite resolves it against the working directory, so nothing is created.
     /// </summary>
     public SqliteTarget(SqliteSettings settings, bool always)
     {
@@ -46,7 +45,7 @@ public class SqliteTarget : IMetricsTarget
         FilePath = _settings.FilePath;
         var directory = Path.GetDirectoryName(_settings.FilePath);
 
-        if (directory != null && !Directory.Exists(directory))
+        if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             Directory.CreateDirectory(directory);
         _connection = new SqliteConnection("Data Source=" + _settings.FilePath);
         SeedDb();
