@@ -89,7 +89,18 @@ public sealed class AdminServiceFixture : IAsyncLifetime
             }
         }
 
-        Channel = GrpcChannel.ForAddress($"http://127.0.0.1:{Port}");
+        Channel ??= GrpcChannel.ForAddress($"http://127.0.0.1:{Port}");
+    }
+
+    public int ServiceProcessId => _service!.Id;
+
+    /// <summary>Ends the service with the agent it launched and starts it again on the same port.</summary>
+    public async Task RestartAsync()
+    {
+        _service!.Kill(entireProcessTree: true);
+        await _service.WaitForExitAsync();
+        _service.Dispose();
+        await InitializeAsync();
     }
 
     public async Task DisposeAsync()
@@ -103,6 +114,8 @@ public sealed class AdminServiceFixture : IAsyncLifetime
 
         _service?.Dispose();
         Directory.Delete(TempDirectory, recursive: true);
+        // The agent pipe's socket, which the killed service could not remove.
+        File.Delete(Path.Combine(Path.GetTempPath(), "CoreFxPipe_cynoro-nvidia"));
     }
 }
 
