@@ -1,3 +1,4 @@
+// Part of the stand-in for the NVIDIA agent program (see Program.cs): the EDID reading the agent does.
 using CynoRo.Nvidia;
 
 namespace CynoRo.NvidiaAgent;

@@ -1,3 +1,5 @@
+// Part of the stand-in for the NVIDIA agent program (see Program.cs): the simulated GPU, its displays
+// and sync board, loaded from the displays file.
 using System.Globalization;
 using System.Text.Json;
 using CynoRo.Nvidia;
