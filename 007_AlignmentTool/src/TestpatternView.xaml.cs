@@ -81,9 +81,10 @@ public partial class TestpatternView
 
         if (s.DrawLines)
         {
-            // Horiz and Vert are line counts, or the spacing in pixels with UsePixelForLines.
-            var stepX = s.UsePixelForLines ? s.Vert * _pixel : w / Math.Max(s.Vert, 1);
-            var stepY = s.UsePixelForLines ? s.Horiz * _pixel : h / Math.Max(s.Horiz, 1);
+            // Horiz and Vert are line counts, or with UsePixelForLines the spacing in pixels, which
+            // App has already scaled into device-independent units.
+            var stepX = s.UsePixelForLines ? s.Vert : w / Math.Max(s.Vert, 1);
+            var stepY = s.UsePixelForLines ? s.Horiz : h / Math.Max(s.Horiz, 1);
             for (var x = 0.0; stepX > 0 && x < w + _pixel / 2; x += stepX)
             {
                 var px = Math.Clamp(x, _pixel / 2, w - _pixel / 2);
@@ -134,6 +135,8 @@ public partial class TestpatternView
             var info = new TextBlock
             {
                 Text = $"{_machineName}\n{_displayName}",
+                // Set here, as it is measured before it joins the window and inherits the size.
+                FontSize = FontSize,
                 Foreground = s.LineBrush,
                 Background = s.BgBrush,
                 TextAlignment = TextAlignment.Center

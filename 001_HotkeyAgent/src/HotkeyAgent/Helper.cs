@@ -42,8 +42,8 @@ class Helper
 
   public static void CenterCursorOnPrimary()
   {
-    // Uses WPF primary size, which is in device-independent units, as cursor coordinates.
-    PInvoke.SetCursorPos((int)(SystemParameters.PrimaryScreenWidth / 2.0), (int)(SystemParameters.PrimaryScreenHeight / 2.0));
+    // Screen bounds are in pixels, as SetCursorPos takes them; the primary screen starts at 0,0.
+    PInvoke.SetCursorPos((int)(Screen.PrimaryScreen!.Bounds.Width / 2.0), (int)(Screen.PrimaryScreen.Bounds.Height / 2.0));
   }
 
   public static void MoveAllOpenWindowsToPoint(System.Drawing.Point p)
