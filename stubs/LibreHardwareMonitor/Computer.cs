@@ -41,7 +41,7 @@ public interface ISensor
     float? Value { get; }
 }
 
-/// <summary>Path-style identifier such as /intelcpu/0 or /hdd/0/load/1.</summary>
+/// <summary>Path-style identifier such as /cpu/0 or /hdd/0/throughput/1.</summary>
 public class Identifier(params string[] parts)
 {
     private readonly string _path = "/" + string.Join('/', parts);

@@ -10,7 +10,7 @@ internal class CpuHardware : Hardware
     private readonly Dictionary<string, (ulong Idle, ulong Total)> _previous = new();
 
     public CpuHardware() : base(HardwareType.Cpu, CpuInfo("model name") ?? $"{System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture} CPU",
-        new Identifier(CpuInfo("vendor_id") switch { "GenuineIntel" => "intelcpu", "AuthenticAMD" => "amdcpu", _ => "cpu" }, "0"))
+        new Identifier("cpu", "0"))
     {
         _totalLoad = AddSensor("CPU Total", 0, SensorType.Load);
         foreach (var line in File.ReadLines("/proc/stat").Where(l => l.StartsWith("cpu") && char.IsDigit(l[3])))

@@ -180,7 +180,7 @@ public class SettingsAndRunsTests(MonitorFixture f)
     }
 
     // H9: a run is added, read, edited by mask and stopped; the state stream follows; readings taken
-    // during the run carry its id and none after it is stopped.
+    // during the run carry its id and none after it is stopped. A restart restores the run (H1).
     [Fact]
     public async Task Runs_AddUpdateStopStreamAndTagReadings()
     {
@@ -207,10 +207,13 @@ public class SettingsAndRunsTests(MonitorFixture f)
             Assert.True(await Hm.WaitUntil(() => CountTagged("cpu_metrics", runId) >= 2 && CountTagged("ram_metrics", runId) >= 2
                 && CountTagged("cpu_threads_load", runId) >= 2 * Environment.ProcessorCount));
 
+            await f.RestartAsync();
+            using var restored = f.Runs.StreamMonitoringRunState(Hm.None);
+            Assert.Equal(MonitoringRunState.Active, (await Hm.NextAsync(restored.ResponseStream, 5))!.State);
             var stopped = (await f.Runs.StopCurrentMonitoringRunAsync(Hm.None)).CurrentRun;
             Assert.Equal(runId, stopped.RunId);
             Assert.InRange(stopped.EndTime.ToDateTime(), start.ToDateTime(), DateTime.UtcNow);
-            Assert.Equal(MonitoringRunState.Inactive, (await Hm.NextAsync(state.ResponseStream, 5))!.State);
+            Assert.Equal(MonitoringRunState.Inactive, (await Hm.NextAsync(restored.ResponseStream, 5))!.State);
             Assert.Null((await f.Runs.GetCurrentMonitoringRunAsync(Hm.None)).CurrentRun);
             Assert.Contains(stopped, (await f.Runs.GetAllMonitoringRunsAsync(Hm.None)).Runs);
 
