@@ -199,9 +199,10 @@ internal sealed class SimulatedGpu
         var deviceId = $"gsync:1:{board.BoardId:X}";
         var active = _syncMode is not null;
         var genlock = _syncMode == "genlock";
+        // Without house sync the board reports a signal with no code, as the protocol allows.
         var incoming = board.HouseSyncPresent
             ? new NvidiaAgentSyncIncomingSignal("house_sync", true, board.HouseSyncFrequencyHz)
-            : null;
+            : new NvidiaAgentSyncIncomingSignal(null, false, 0);
         var device = new NvidiaAgentSyncDevice(
             deviceId,
             1,
@@ -209,7 +210,7 @@ internal sealed class SimulatedGpu
             active ? _syncMode! : "off",
             !active ? "none" : genlock ? "house_sync" : "vsync",
             active ? "locked" : "off",
-            incoming!,
+            incoming,
             board.Ports.Select((port, index) => new NvidiaAgentSyncPort(index + 1, port.DirectionCode, port.HasError)).ToArray(),
             board.FirmwareVersion!,
             null!);

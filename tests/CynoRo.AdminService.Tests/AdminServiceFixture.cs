@@ -14,6 +14,10 @@ public sealed class AdminServiceFixture : IAsyncLifetime
 {
     public static readonly string ServiceDirectory = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../004_CynoRo"));
 
+    /// <summary>The service's build output, in this test build's configuration.</summary>
+    public static readonly string BuildDirectory = Path.Combine(ServiceDirectory, "bin",
+        Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')))!, "net10.0");
+
     private readonly StringBuilder _output = new();
     private Process? _service;
 
@@ -23,11 +27,6 @@ public sealed class AdminServiceFixture : IAsyncLifetime
 
     public GrpcChannel Channel { get; private set; } = null!;
 
-    public string Output
-    {
-        get { lock (_output) return _output.ToString(); }
-    }
-
     public static int FreePort()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -35,10 +34,9 @@ public sealed class AdminServiceFixture : IAsyncLifetime
         return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 
-    /// <summary>Starts a copy of the service; its standard output and error go to <paramref name="output"/>.</summary>
-    public Process StartService(int port, StringBuilder output)
+    /// <summary>Starts a copy of the service (from <paramref name="binDirectory"/>, else its build output); its standard output and error go to <paramref name="output"/>.</summary>
+    public Process StartService(int port, StringBuilder output, string? binDirectory = null)
     {
-        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')))!;
         var startInfo = new ProcessStartInfo("dotnet")
         {
             WorkingDirectory = ServiceDirectory,
@@ -46,7 +44,7 @@ public sealed class AdminServiceFixture : IAsyncLifetime
             RedirectStandardError = true,
             UseShellExecute = false,
         };
-        startInfo.ArgumentList.Add(Path.Combine(ServiceDirectory, "bin", configuration, "net10.0", "CynoRo.AdminService.dll"));
+        startInfo.ArgumentList.Add(Path.Combine(binDirectory ?? BuildDirectory, "CynoRo.AdminService.dll"));
         startInfo.ArgumentList.Add($"--Kestrel:Endpoints:Http:Url=http://127.0.0.1:{port}");
         startInfo.ArgumentList.Add($"--DisplaySync:SettingsFile={Path.Combine(TempDirectory, "display-sync.json")}");
         startInfo.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
@@ -70,7 +68,13 @@ public sealed class AdminServiceFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         _service = StartService(Port, _output);
-        using var http = CreateHttp2Client(Port);
+        await WaitUntilServingAsync(_service, Port, _output);
+        Channel ??= GrpcChannel.ForAddress($"http://127.0.0.1:{Port}");
+    }
+
+    public static async Task WaitUntilServingAsync(Process service, int port, StringBuilder output)
+    {
+        using var http = CreateHttp2Client(port);
         var deadline = DateTime.UtcNow.AddSeconds(60);
         while (true)
         {
@@ -79,27 +83,32 @@ public sealed class AdminServiceFixture : IAsyncLifetime
                 (await http.GetAsync("/")).EnsureSuccessStatusCode();
                 break;
             }
-            catch (HttpRequestException) when (DateTime.UtcNow < deadline && !_service.HasExited)
+            catch (HttpRequestException) when (DateTime.UtcNow < deadline && !service.HasExited)
             {
                 await Task.Delay(250);
             }
             catch (HttpRequestException ex)
             {
-                throw new InvalidOperationException("The admin service did not start:\n" + Output, ex);
+                lock (output)
+                    throw new InvalidOperationException("The admin service did not start:\n" + output, ex);
             }
         }
-
-        Channel ??= GrpcChannel.ForAddress($"http://127.0.0.1:{Port}");
     }
 
     public int ServiceProcessId => _service!.Id;
 
-    /// <summary>Ends the service with the agent it launched and starts it again on the same port.</summary>
-    public async Task RestartAsync()
+    /// <summary>Ends the service with the agent it launched (the service is single-instance).</summary>
+    public async Task StopAsync()
     {
         _service!.Kill(entireProcessTree: true);
         await _service.WaitForExitAsync();
         _service.Dispose();
+    }
+
+    /// <summary>Ends the service with the agent it launched and starts it again on the same port.</summary>
+    public async Task RestartAsync()
+    {
+        await StopAsync();
         await InitializeAsync();
     }
 

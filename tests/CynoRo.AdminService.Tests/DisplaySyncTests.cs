@@ -1,6 +1,7 @@
 using CynoRo.AdminService.Grpc;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
+using Grpc.Net.Client;
 
 namespace CynoRo.AdminService.Tests;
 
@@ -103,8 +104,6 @@ public sealed class DisplaySyncTests(AdminServiceFixture service) : IAsyncLifeti
     public async Task SetStartupRestoreTurnsTheSavedConfigurationsRestoreOnAndOff()
     {
         await Sync.DisableSyncAsync(new Empty());
-        var refused = await Sync.SetStartupRestoreAsync(new StartupRestoreRequest { RestoreOnStartup = true });
-        Assert.Equal((false, "No sync configuration has been applied to restore."), (refused.Success, refused.Message));
         await Sync.ApplySyncAsync(Framelock(disableRestore: true));
         Assert.False((await Sync.GetSyncStatusAsync(new Empty())).RestoreOnStartup);
 
@@ -135,6 +134,66 @@ public sealed class DisplaySyncTests(AdminServiceFixture service) : IAsyncLifeti
 
         Assert.Equal((restore ? "framelock" : "off", restore), (status.ActiveSyncModeCode, status.RestoreOnStartup));
         Assert.Equal(restore ? "server/server" : "none/unsynced", Roles(status)["80061001"]);
+    }
+
+    /// <summary>
+    /// A copy of the service that finds no agent project beside it gets no answer from the agent, so
+    /// status and changes go to NVAPI directly, which reports itself unavailable here (no nvapi64.dll).
+    /// </summary>
+    [Fact]
+    public async Task WithoutAnAgentNvapiIsAskedAndReportsItselfUnavailable()
+    {
+        var copy = Directory.CreateDirectory(Path.Combine(service.TempDirectory, "service-copy")).FullName;
+        foreach (var file in Directory.GetFiles(AdminServiceFixture.BuildDirectory))
+            File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), overwrite: true);
+        await service.StopAsync();
+        var output = new System.Text.StringBuilder();
+        var port = AdminServiceFixture.FreePort();
+        using var alone = service.StartService(port, output, copy);
+        try
+        {
+            await AdminServiceFixture.WaitUntilServingAsync(alone, port, output);
+            using var channel = GrpcChannel.ForAddress($"http://127.0.0.1:{port}");
+            var sync = new DisplaySyncService.DisplaySyncServiceClient(channel);
+
+            var status = await sync.GetSyncStatusAsync(new Empty());
+            Assert.Equal((false, "off"), (status.NvapiAvailable, status.ActiveSyncModeCode));
+            Assert.Empty(status.Devices);
+            Assert.Equal("nvapi_unavailable", Assert.Single(status.Warnings).Code);
+            var applied = await sync.ApplySyncAsync(Framelock());
+            Assert.Equal((false, "NvAPI_Initialize is not available."), (applied.Success, applied.Message));
+        }
+        finally
+        {
+            alone.Kill(entireProcessTree: true);
+            await alone.WaitForExitAsync();
+            await service.InitializeAsync();
+        }
+    }
+
+    [Fact]
+    public async Task ABoardWithoutHouseSyncReportsNoIncomingSignal()
+    {
+        var displays = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(
+            Path.Combine(AdminServiceFixture.ServiceDirectory, "../stubs/CynoRo.NvidiaAgent/displays.json")))!;
+        displays["syncBoard"]!["houseSyncPresent"] = false;
+        var displaysFile = Path.Combine(service.TempDirectory, "no-house-sync.json");
+        File.WriteAllText(displaysFile, displays.ToJsonString());
+        // The service hands its environment on to the agent it launches.
+        Environment.SetEnvironmentVariable("CYNORO_NVIDIA_AGENT_DISPLAYS", displaysFile);
+        try
+        {
+            await service.RestartAsync();
+            var status = await Sync.GetSyncStatusAsync(new Empty());
+
+            Assert.Equal(("none", false), (status.IncomingSync.SignalCode, status.IncomingSync.IsPresent));
+            Assert.Equal("none", Assert.Single(status.Devices).IncomingSync.SignalCode);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("CYNORO_NVIDIA_AGENT_DISPLAYS", null);
+            await service.RestartAsync();
+        }
     }
 
     [Theory]

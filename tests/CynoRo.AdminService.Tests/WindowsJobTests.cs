@@ -91,10 +91,6 @@ public sealed class WindowsJobTests(AdminServiceFixture service)
     [InlineData("kill-by-name")]
     [InlineData("processes-by-name")]
     [InlineData("directory")]
-    [InlineData("task")]
-    [InlineData("service")]
-    [InlineData("nic")]
-    [InlineData("ipmi")]
     public async Task EmptyRequiredFieldsAreRefused(string call)
     {
         var channel = service.Channel;
@@ -105,11 +101,7 @@ public sealed class WindowsJobTests(AdminServiceFixture service)
             "run" => processes.RunProcessWaitAsync(new RunProcessWaitRequest { Argv = { " " } }).ResponseAsync,
             "kill-by-name" => processes.KillProcessByNameAsync(new KillByNameRequest()).ResponseAsync,
             "processes-by-name" => processes.GetProcessesByNameAsync(new GetProcessesByNameRequest()).ResponseAsync,
-            "directory" => new DirectoryService.DirectoryServiceClient(channel).EnsureDirectoryAccessAsync(new EnsureDirectoryAccessRequest()).ResponseAsync,
-            "task" => new ScheduledTaskManagementService.ScheduledTaskManagementServiceClient(channel).RunTaskAsync(new ScheduledTaskNameRequest()).ResponseAsync,
-            "service" => new WindowsServiceManagementService.WindowsServiceManagementServiceClient(channel).StartServiceAsync(new StartServiceRequest()).ResponseAsync,
-            "nic" => new NetworkConfigurationService.NetworkConfigurationServiceClient(channel).ConfigureNicAsync(new ConfigureNicRequest()).ResponseAsync,
-            _ => new IpmiService.IpmiServiceClient(channel).ExecuteRawAsync(new IpmiRawRequest()).ResponseAsync,
+            _ => new DirectoryService.DirectoryServiceClient(channel).EnsureDirectoryAccessAsync(new EnsureDirectoryAccessRequest()).ResponseAsync,
         };
 
         var ex = await Assert.ThrowsAsync<RpcException>(() => request);

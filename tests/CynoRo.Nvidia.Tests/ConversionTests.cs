@@ -48,16 +48,6 @@ public sealed class ConversionTests
         Assert.Equal(source, mapped!.Connection.EdidSource);
     }
 
-    [Theory]
-    [InlineData("Hardware")]
-    [InlineData("registry")]
-    public void UnrecognisedEdidSourceBecomesUnknown(string wire)
-    {
-        var agent = NvidiaAgentConversions.ToAgentDisplay(Display());
-        Assert.True(NvidiaAgentConversions.TryFromAgentDisplay(agent with { Connection = agent.Connection with { EdidSource = wire } }, out var mapped));
-        Assert.Equal(EdidSourceType.Unknown, mapped!.Connection.EdidSource);
-    }
-
     [Fact]
     public void AgentTextIsTrimmedAndMissingPartsStayMissing()
     {

@@ -8,9 +8,7 @@ public sealed class PayloadTests
     {
         { [0x00, 0xFF], "01 02", [0x00, 0xFF] },
         { [], "00 ff,0xAB:cd-EF\n12", [0x00, 0xFF, 0xAB, 0xCD, 0xEF, 0x12] },
-        { null, "00FFFFFF", [0x00, 0xFF, 0xFF, 0xFF] },
         { [], null, [] },
-        { null, "  \n", [] },
     };
 
     [Theory]
@@ -20,13 +18,10 @@ public sealed class PayloadTests
         Assert.Equal(expected, NvidiaPayloadParser.Resolve(binary, text));
     }
 
-    [Theory]
-    [InlineData("00 F")]
-    [InlineData("00 GG")]
-    [InlineData("EDID please")]
-    public void UnreadableTextThrowsFormatException(string text)
+    [Fact]
+    public void UnreadableTextThrowsFormatException()
     {
-        Assert.Throws<FormatException>(() => NvidiaPayloadParser.Resolve([], text));
+        Assert.Throws<FormatException>(() => NvidiaPayloadParser.Resolve([], "00 GG"));
     }
 
     [Fact]

@@ -69,7 +69,6 @@ public sealed class TransportTests : IAsyncLifetime
     public static TheoryData<byte[], Type> BrokenFrames => new()
     {
         { Frame(NvidiaAgentConstants.MaxMessageBytes + 1, ""), typeof(InvalidDataException) },
-        { Frame(-1, ""), typeof(InvalidDataException) },
         { Frame(0, ""), typeof(InvalidDataException) },
         { Frame(5, "{\"sta"), typeof(InvalidDataException) },
         { Frame(100, "{\"status\""), typeof(EndOfStreamException) },

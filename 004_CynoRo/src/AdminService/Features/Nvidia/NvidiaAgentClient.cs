@@ -303,7 +303,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
                     device.IncomingSync is null
                         ? null
                         : new NvapiSyncIncomingSignalInfo(
-                            device.IncomingSync.SignalCode,
+                            device.IncomingSync.SignalCode ?? NvapiSyncCodes.SignalNone,
                             device.IncomingSync.IsPresent,
                             device.IncomingSync.FrequencyHz),
                     device.Ports
