@@ -114,14 +114,21 @@ public sealed class DisplaySyncTests(AdminServiceFixture service) : IAsyncLifeti
         Assert.True((await Sync.GetSyncStatusAsync(new Empty())).RestoreOnStartup);
     }
 
-    /// <summary>The restarted service launches a fresh agent (sync off): only the restore turns it on again.</summary>
+    /// <summary>
+    /// The restarted service launches a fresh agent (sync off): only the restore turns it on again.
+    /// Restore is turned off by SetStartupRestore, or by a later ApplySync with disable_restore_on_startup.
+    /// </summary>
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public async Task RestartedServiceReappliesTheSavedSyncOnlyWithRestoreOn(bool restore)
+    [InlineData(true, false)]
+    [InlineData(false, false)]
+    [InlineData(false, true)]
+    public async Task RestartedServiceReappliesTheSavedSyncOnlyWithRestoreOn(bool restore, bool offByApply)
     {
         await Sync.ApplySyncAsync(Framelock());
-        await Sync.SetStartupRestoreAsync(new StartupRestoreRequest { RestoreOnStartup = restore });
+        if (offByApply)
+            await Sync.ApplySyncAsync(new ApplySyncRequest { Mode = "genlock", ServerDisplayId = "80061002", DisableRestoreOnStartup = true });
+        else
+            await Sync.SetStartupRestoreAsync(new StartupRestoreRequest { RestoreOnStartup = restore });
 
         await service.RestartAsync();
 

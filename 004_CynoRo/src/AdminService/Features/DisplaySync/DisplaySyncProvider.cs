@@ -53,7 +53,7 @@ public sealed class DisplaySyncProvider(
             () => NvapiSyncDirect.ApplySync(mode, serverDisplayId, clientDisplayIds),
             cancellationToken).ConfigureAwait(false);
 
-        if (result.Success && request.RestoreOnStartup)
+        if (result.Success)
         {
             await settingsStore.SaveAsync(request, mode, cancellationToken).ConfigureAwait(false);
         }
