@@ -195,14 +195,16 @@ public class SettingsAndRunsTests(MonitorFixture f)
             Assert.Equal(MonitoringRunState.Active, (await Hm.NextAsync(state.ResponseStream, 5))!.State);
             Assert.Equal(added, (await f.Runs.GetCurrentMonitoringRunAsync(Hm.None)).CurrentRun);
 
+            // An end time still ahead keeps the run current, across the restart too.
             var earlier = Timestamp.FromDateTime(start.ToDateTime().AddMinutes(-1));
+            var ahead = Timestamp.FromDateTime(DateTime.UtcNow.AddMinutes(10));
             var updated = await f.Runs.UpdateCurrentMonitoringRunAsync(new UpdateCurrentRunRequest
             {
                 StartTime = earlier,
-                EndTime = Timestamp.FromDateTime(DateTime.UtcNow),
-                UpdateMask = new FieldMask { Paths = { "start_time" } },
+                EndTime = ahead,
+                UpdateMask = new FieldMask { Paths = { "start_time", "end_time" } },
             });
-            Assert.Equal(new HardwareMonitoringRun { RunId = runId, StartTime = earlier }, updated);
+            Assert.Equal(new HardwareMonitoringRun { RunId = runId, StartTime = earlier, EndTime = ahead }, updated);
 
             Assert.True(await Hm.WaitUntil(() => CountTagged("cpu_metrics", runId) >= 2 && CountTagged("ram_metrics", runId) >= 2
                 && CountTagged("cpu_threads_load", runId) >= 2 * Environment.ProcessorCount));

@@ -71,9 +71,9 @@ namespace CynoRo.HardwareMonitor.Services
                 // its own scope so the repository is released when the method ends.
                 var currentRun = repository.GetCurrentMonitoringRunAsync().GetAwaiter().GetResult();
                 
-                // A stored run counts as active only when it has no end time; a finished latest
-                // run leaves the service inactive.
-                if (currentRun != null && currentRun.EndTime is null)
+                // The run the repository reports as current (no end time, or one still ahead) is
+                // restored as active; a finished latest run leaves the service inactive.
+                if (currentRun != null)
                 {
                     // An active run found
                     IsMonitoringRunActive = true;
