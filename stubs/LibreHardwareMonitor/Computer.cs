@@ -1,5 +1,6 @@
 // Stand-in for the LibreHardwareMonitor sensor library (not available here): only the members the
-// hardware monitor's HardwareCollector and UpdateVisitor use, reading this machine's Linux /proc and /sys.
+// hardware monitor's HardwareCollector and UpdateVisitor use, reading this machine's Linux /proc and /sys,
+// and GPUs (which this machine lacks) from the JSON file that CYNORO_SENSORS_GPUS names.
 namespace LibreHardwareMonitor.Hardware;
 
 public enum HardwareType { Cpu, Memory, GpuNvidia, GpuAmd, GpuIntel, Storage, Network }
@@ -58,7 +59,7 @@ public class Computer : IComputer
 
     public bool IsCpuEnabled { get; set; }
     public bool IsMemoryEnabled { get; set; }
-    // No GPU can be read here, so an enabled GPU kind adds no hardware.
+    // No GPU can be read here: an enabled GPU kind adds the GPUs of the CYNORO_SENSORS_GPUS file, if any.
     public bool IsGpuEnabled { get; set; }
     public bool IsStorageEnabled { get; set; }
     public bool IsNetworkEnabled { get; set; }
@@ -75,6 +76,7 @@ public class Computer : IComputer
         _hardware.Clear();
         if (IsCpuEnabled) _hardware.Add(new CpuHardware());
         if (IsMemoryEnabled) _hardware.Add(new MemoryHardware());
+        if (IsGpuEnabled) _hardware.AddRange(GpuHardware.FindAll());
         if (IsStorageEnabled) _hardware.AddRange(StorageHardware.FindAll());
         if (IsNetworkEnabled) _hardware.AddRange(NetworkHardware.FindAll());
     }

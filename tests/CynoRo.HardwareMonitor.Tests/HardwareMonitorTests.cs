@@ -158,6 +158,50 @@ public class HardwareMonitorTests(MonitorFixture f)
         }
     }
 
+    // H2, H3, H5, H7 with a GPU, which this machine lacks: the sensor stand-in describes the GPUs of
+    // the file CYNORO_SENSORS_GPUS names. The GPU is listed with its brand and its memory in bytes,
+    // and its latest reading and stream follow a value changed in the file. The GPU run has its own
+    // database, so the other tests' catalogue stays without a GPU.
+    [Fact]
+    public async Task Gpu_FromTheSensorFileIsListedAndItsReadingsFollowTheFile()
+    {
+        var saved = await f.Settings.GetSettingsAsync(None);
+        var file = Path.Combine(f.TempDir, "gpus.json");
+        void WriteGpus(int load)
+        {
+            File.WriteAllText(file + ".new", $$"""
+                [ { "kind": "AMD", "name": "Radeon Pro W7800", "coreTemperature": 61, "coreLoad": {{load}}, "memoryUsedMb": 1024,
+                    "memoryFreeMb": 31744, "memoryTotalMb": 32768, "pcieRxBytesPerSecond": 2000, "pcieTxBytesPerSecond": 1000 } ]
+                """);
+            File.Move(file + ".new", file, overwrite: true);
+        }
+        WriteGpus(20);
+        Environment.SetEnvironmentVariable("CYNORO_SENSORS_GPUS", file);
+        try
+        {
+            await f.RestartAsync(Path.Combine(f.TempDir, "gpu", "hm.db"));
+
+            var gpu = Assert.Single((await f.Monitor.GetGpuListAsync(None)).Gpus);
+            Assert.Equal(("/gpu-amd/0", "Radeon Pro W7800", "AMD", 32768.0 * 1024 * 1024), (gpu.GpuId, gpu.GpuName, gpu.GpuBrand, gpu.MemoryTotalB));
+            var byId = new HardwareRequest { HardwareId = gpu.GpuId };
+            var latest = (await f.Monitor.GetGpuMetricsByGpuIdAsync(byId)).Gpu.Metrics;
+            Assert.Equal((61, 20, 1024.0 * 1024 * 1024, 31744.0 * 1024 * 1024, 2000, 1000),
+                (latest.TemperatureInC, latest.LoadPercentage, latest.UsedB, latest.FreeB, latest.DataRxB, latest.DataTxB));
+
+            using var stream = f.Monitor.StreamGpuMetricsByGpuId(byId);
+            WriteGpus(70);
+            var streamed = await ReadAsync(stream.ResponseStream, 3, TimeSpan.FromSeconds(20));
+            Assert.Equal(70, streamed[^1].LoadPercentage);
+            Assert.True(await Hm.WaitUntil(() => f.Monitor.GetGpuMetricsByGpuId(byId).Gpu.Metrics.LoadPercentage == 70));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("CYNORO_SENSORS_GPUS", null);
+            await f.RestartAsync();
+            await f.RestoreAsync(saved);
+        }
+    }
+
     // Allow list: a device set to false is left out of lists, by-id answers, latest readings and
     // streams, but stays in GetHardwareList; the collector does not re-allow it.
     [Fact]

@@ -86,23 +86,23 @@ public sealed class MonitorFixture : IAsyncLifetime
         }
         await File.WriteAllTextAsync(SettingsFile,
             $$"""{ "monitoringEnabled": true, "monitoringIntervalMs": {{IntervalMs}}, "primaryDbRetentionSeconds": 172800 }""");
-        await StartServiceAsync();
+        await StartServiceAsync(DatabasePath);
     }
 
-    /// <summary>Kills the service and starts it again (new port) on the same database and settings file.</summary>
-    public async Task RestartAsync()
+    /// <summary>Kills the service and starts it again (new port) on the same settings file and database, or the one given.</summary>
+    public async Task RestartAsync(string? databasePath = null)
     {
         _channel!.Dispose();
         _service!.Kill(entireProcessTree: true);
         await _service.WaitForExitAsync();
         _service.Dispose();
-        await StartServiceAsync();
+        await StartServiceAsync(databasePath ?? DatabasePath);
     }
 
-    private async Task StartServiceAsync()
+    private async Task StartServiceAsync(string databasePath)
     {
         var port = FreePort();
-        _service = Start(port, DatabasePath, _output);
+        _service = Start(port, databasePath, _output);
         _channel = GrpcChannel.ForAddress($"http://127.0.0.1:{port}");
         Monitor = new MonitorClient(_channel);
         Settings = new HardwareMonitorSettings.HardwareMonitorSettingsClient(_channel);
