@@ -47,6 +47,7 @@ public sealed class AdminServiceFixture : IAsyncLifetime
         startInfo.ArgumentList.Add(Path.Combine(binDirectory ?? BuildDirectory, "CynoRo.AdminService.dll"));
         startInfo.ArgumentList.Add($"--Kestrel:Endpoints:Http:Url=http://127.0.0.1:{port}");
         startInfo.ArgumentList.Add($"--DisplaySync:SettingsFile={Path.Combine(TempDirectory, "display-sync.json")}");
+        startInfo.ArgumentList.Add($"--Directory:Root={TempDirectory}");
         startInfo.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
 
         var process = Process.Start(startInfo)!;

@@ -22,6 +22,11 @@ public sealed class WindowsJobTests(AdminServiceFixture service)
         Assert.Equal(StatusCode.Internal, ex.StatusCode);
         Assert.StartsWith("Failed to ensure directory access:", ex.Status.Detail);
         Assert.True(Directory.Exists(path));
+
+        var outside = Path.Combine(Path.GetDirectoryName(service.TempDirectory)!, "cynoro-outside-" + Guid.NewGuid().ToString("N"));
+        ex = await Assert.ThrowsAsync<RpcException>(() => client.EnsureDirectoryAccessAsync(new EnsureDirectoryAccessRequest { Path = outside }).ResponseAsync);
+        Assert.Equal(StatusCode.PermissionDenied, ex.StatusCode);
+        Assert.False(Directory.Exists(outside));
     }
 
     [Fact]

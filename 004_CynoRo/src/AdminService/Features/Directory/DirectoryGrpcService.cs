@@ -5,10 +5,17 @@ using CynoRo.AdminService.Grpc;
 
 namespace CynoRo.AdminService.Features.Directory;
 
-public sealed class DirectoryGrpcService(ILogger<DirectoryGrpcService> logger)
+/// <summary>
+/// Grants Users modify rights only on directories under the hub's data folder
+/// (CommonApplicationData/AV Daldetor/Hub), or under the folder the setting Directory:Root names.
+/// </summary>
+public sealed class DirectoryGrpcService(IConfiguration configuration, ILogger<DirectoryGrpcService> logger)
     : CynoRo.AdminService.Grpc.DirectoryService.DirectoryServiceBase
 {
     private readonly ILogger<DirectoryGrpcService> _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+    private readonly string _root = Path.GetFullPath(configuration["Directory:Root"] is { Length: > 0 } configured
+        ? configured
+        : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AV Daldetor", "Hub"));
 
     public override Task<EnsureDirectoryAccessResponse> EnsureDirectoryAccess(
         EnsureDirectoryAccessRequest request,
@@ -17,6 +24,12 @@ public sealed class DirectoryGrpcService(ILogger<DirectoryGrpcService> logger)
         if (string.IsNullOrWhiteSpace(request.Path))
         {
             throw new RpcException(new Status(StatusCode.InvalidArgument, "path must not be empty."));
+        }
+
+        string relative = Path.GetRelativePath(_root, Path.GetFullPath(request.Path));
+        if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal) || Path.IsPathRooted(relative))
+        {
+            throw new RpcException(new Status(StatusCode.PermissionDenied, $"path must lie under {_root}."));
         }
 
         try

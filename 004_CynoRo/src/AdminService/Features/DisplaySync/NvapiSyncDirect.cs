@@ -448,8 +448,8 @@ internal static class NvapiSyncDirect
         if (!enumResult.Success)
         {
             // Having no board counts as success here, because with no board nothing can still be
-            // synced.
-            return new NvapiSyncMutationResult(true, "No sync device was detected.");
+            // synced; any other enumeration failure is reported as a failure.
+            return new NvapiSyncMutationResult(enumResult.Error == "No sync device was detected.", enumResult.Error);
         }
 
         var currentDisplaysByDisplayId = new Dictionary<uint, NvGSyncDisplay>();
@@ -1114,12 +1114,13 @@ internal static class NvapiSyncDirect
             var sourceObserved = handleSnapshots.Any(snapshot =>
                 snapshot.ControlSource == expectedSource);
 
-            // The server must report "server" and every client must report "client" in the same
-            // board's snapshot. With an empty client set, only the server state is checked.
+            // The server must report "server" and every client must report "client", each on
+            // whichever board it is attached to. With an empty client set, only the server state is
+            // checked.
             var desiredObserved = handleSnapshots.Any(snapshot =>
                 snapshot.DisplayStates.TryGetValue(serverDisplayId, out var serverState) &&
-                string.Equals(serverState, "server", StringComparison.OrdinalIgnoreCase) &&
-                clientIds.All(clientId => snapshot.DisplayStates.TryGetValue(clientId, out var clientState) &&
+                string.Equals(serverState, "server", StringComparison.OrdinalIgnoreCase)) &&
+                clientIds.All(clientId => handleSnapshots.Any(snapshot => snapshot.DisplayStates.TryGetValue(clientId, out var clientState) &&
                                           string.Equals(clientState, "client", StringComparison.OrdinalIgnoreCase)));
 
             var houseSyncObserved = !requireExternalSignal || handleSnapshots.Any(snapshot => snapshot.HouseSyncPresent);

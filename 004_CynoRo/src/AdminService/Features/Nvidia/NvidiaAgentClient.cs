@@ -353,7 +353,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
             {
                 // The transport is kept only while the agent is alive; after an exit the pipe is
                 // torn down and a new agent and server stream are created below.
-                if (_agentProcess is { HasExited: true })
+                if (_agentProcess is { } trackedProcess && HasAgentProcessExited(trackedProcess))
                 {
                     await ResetConnectionCoreAsync().ConfigureAwait(false);
                 }
@@ -389,11 +389,10 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
                 _logger.LogWarning("Timed out waiting for NVIDIA agent to connect to pipe. {AgentState}", DescribeAgentProcessState());
                 _pipeServer.Dispose();
                 _pipeServer = null;
-                // An agent that died before connecting is released so the next call relaunches it;
-                // one still running is kept and may connect on a later attempt.
+                // An agent that died before connecting is released (its exit watcher disposes it) so
+                // the next call relaunches it; one still running is kept and may connect later.
                 if (_agentProcess is { } timedOutProcess && HasAgentProcessExited(timedOutProcess))
                 {
-                    timedOutProcess.Dispose();
                     _agentProcess = null;
                 }
 
@@ -426,7 +425,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
 
     private bool EnsureAgentProcess()
     {
-        if (_agentProcess is { HasExited: false })
+        if (_agentProcess is { } runningProcess && !HasAgentProcessExited(runningProcess))
         {
             return true;
         }
@@ -439,8 +438,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
             return false;
         }
 
-        // Disposes an exited process before launching a replacement so its handle is not leaked.
-        _agentProcess?.Dispose();
+        // An exited process is only released here; its exit watcher disposes it.
         _agentProcess = null;
 
         var pid = Volatile.Read(ref _managerPid);
@@ -467,7 +465,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
             }
             catch
             {
-                // ignored - process might have been disposed.
+                // ignored - the process could not be waited on.
                 return;
             }
 
@@ -496,10 +494,8 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
             _logger.LogInformation("NVIDIA agent started directly in current user context with PID {Pid}.", process.Id);
         }
 
-        // A successful launch clears the count, so the lockout needs five failures in a row. For
-        // example, fail, fail, start, fail leaves the count at 1.
-        ResetAgentLaunchFailures();
-
+        // Only a clean exit clears the count, so five failed launches or crashes without a clean
+        // exit between them lock the relaunch.
         return true;
     }
 
@@ -537,9 +533,9 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
         _pipeServer?.Dispose();
         _pipeServer = null;
 
-        if (_agentProcess is { HasExited: true })
+        // The exit watcher disposes the process; a disposed one reads as exited.
+        if (_agentProcess is { } exitedProcess && HasAgentProcessExited(exitedProcess))
         {
-            _agentProcess.Dispose();
             _agentProcess = null;
         }
     }

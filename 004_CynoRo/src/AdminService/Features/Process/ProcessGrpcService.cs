@@ -76,7 +76,15 @@ public sealed class ProcessGrpcService(
       if (!process.Start())
         throw new RpcException(new Status(StatusCode.Internal, "Process could not be started."));
 
-      await process.WaitForExitAsync(context.CancellationToken).ConfigureAwait(false);
+      try
+      {
+        await process.WaitForExitAsync(context.CancellationToken).ConfigureAwait(false);
+      }
+      catch (OperationCanceledException)
+      {
+        process.Kill(entireProcessTree: true);
+        throw;
+      }
 
       if (process.ExitCode != 0)
         throw new RpcException(new Status(StatusCode.FailedPrecondition, $"Process exited with code {process.ExitCode}."));
@@ -111,6 +119,7 @@ public sealed class ProcessGrpcService(
       if (processes.Length == 0)
         return Task.FromResult(new KillProcessResponse { Success = true });
 
+      var success = true;
       foreach (var p in processes)
       {
         using (p)
@@ -122,11 +131,12 @@ public sealed class ProcessGrpcService(
           catch (Exception ex)
           {
             _logger.LogWarning(ex, "Failed to kill process {Name} (PID {Pid}).", processName, p.Id);
+            success = false;
           }
         }
       }
 
-      return Task.FromResult(new KillProcessResponse { Success = true });
+      return Task.FromResult(new KillProcessResponse { Success = success });
     }
     catch (Exception ex)
     {
