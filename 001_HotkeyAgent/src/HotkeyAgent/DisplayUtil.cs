@@ -7,6 +7,22 @@ namespace HotkeyAgent;
 
 public class DisplayUtil
 {
+  // The display device index of the screen with this device name (e.g. \\.\DISPLAY2); the device
+  // list can hold inactive outputs and differ in order from Screen.AllScreens.
+  public static uint DeviceIndexOf(string deviceName)
+  {
+    var displayDevice = new DISPLAY_DEVICE();
+    displayDevice.cb = Marshal.SizeOf(displayDevice);
+    uint deviceIndex = 0;
+    while (NativeMethods.EnumDisplayDevices(null, deviceIndex, ref displayDevice, 0) && displayDevice.DeviceName != deviceName)
+    {
+      displayDevice.cb = Marshal.SizeOf(displayDevice);
+      deviceIndex++;
+    }
+
+    return deviceIndex;
+  }
+
   public static unsafe void SetAsPrimaryDisplay(uint displayId)
   {
     var displayDevice = new DISPLAY_DEVICE();

@@ -80,7 +80,8 @@ class Helper
   public static uint PointToScreenIndex(System.Drawing.Point mousePoint)
   {
     var monitors = Screen.AllScreens;
-    // Order follows Screen.AllScreens, which SetAsPrimaryDisplay also treats as the device index.
+    // Order follows Screen.AllScreens, which is not the display device order; DisplayUtil.DeviceIndexOf
+    // maps a screen to its device.
     for (uint i = 0; i < monitors.Length; i++)
     {
       if (monitors[i].Bounds.Contains(mousePoint))

@@ -191,7 +191,8 @@ public class Program
       if (e is { IsKeyUp: true } && primaryPopup.IsVisible)
       {
         primaryPopup.Hide();
-        DisplayUtil.SetAsPrimaryDisplay(Helper.PointToScreenIndex(System.Windows.Forms.Control.MousePosition));
+        var screen = System.Windows.Forms.Screen.AllScreens[Helper.PointToScreenIndex(System.Windows.Forms.Control.MousePosition)];
+        DisplayUtil.SetAsPrimaryDisplay(DisplayUtil.DeviceIndexOf(screen.DeviceName));
       }
     });
 
