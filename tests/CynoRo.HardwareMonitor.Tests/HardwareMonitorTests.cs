@@ -184,6 +184,7 @@ public class HardwareMonitorTests(MonitorFixture f)
             var gpu = Assert.Single((await f.Monitor.GetGpuListAsync(None)).Gpus);
             Assert.Equal(("/gpu-amd/0", "Radeon Pro W7800", "AMD", 32768.0 * 1024 * 1024), (gpu.GpuId, gpu.GpuName, gpu.GpuBrand, gpu.MemoryTotalB));
             var byId = new HardwareRequest { HardwareId = gpu.GpuId };
+            Assert.Equal(gpu, (await f.Monitor.GetGpuByIdAsync(byId)).Gpu);
             var latest = (await f.Monitor.GetGpuMetricsByGpuIdAsync(byId)).Gpu.Metrics;
             Assert.Equal((61, 20, 1024.0 * 1024 * 1024, 31744.0 * 1024 * 1024, 2000, 1000),
                 (latest.TemperatureInC, latest.LoadPercentage, latest.UsedB, latest.FreeB, latest.DataRxB, latest.DataTxB));

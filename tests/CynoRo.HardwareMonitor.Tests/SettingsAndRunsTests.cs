@@ -133,6 +133,8 @@ public class SettingsAndRunsTests(MonitorFixture f)
 
             await f.RestartAsync();
             Assert.Equal(answer, await f.Settings.GetSettingsAsync(Hm.None));
+            Assert.Equal(StatusCode.InvalidArgument, (await Assert.ThrowsAsync<RpcException>(() => f.Settings.UpdateSettingsAsync(
+                new UpdateSettingsRequest { UpdateMask = new FieldMask { Paths = { "monitoring_interval_ms" } } }).ResponseAsync)).StatusCode);
 
             await f.UpdateAsync(new Settings(), "monitoring_enabled");
             await Task.Delay(1000);
@@ -212,6 +214,9 @@ public class SettingsAndRunsTests(MonitorFixture f)
             await f.RestartAsync();
             using var restored = f.Runs.StreamMonitoringRunState(Hm.None);
             Assert.Equal(MonitoringRunState.Active, (await Hm.NextAsync(restored.ResponseStream, 5))!.State);
+            var cleared = await f.Runs.UpdateCurrentMonitoringRunAsync(new UpdateCurrentRunRequest { UpdateMask = new FieldMask { Paths = { "end_time" } } });
+            Assert.Equal(new HardwareMonitoringRun { RunId = runId, StartTime = earlier }, cleared);
+            Assert.Equal(cleared, (await f.Runs.GetCurrentMonitoringRunAsync(Hm.None)).CurrentRun);
             var stopped = (await f.Runs.StopCurrentMonitoringRunAsync(Hm.None)).CurrentRun;
             Assert.Equal(runId, stopped.RunId);
             Assert.InRange(stopped.EndTime.ToDateTime(), start.ToDateTime(), DateTime.UtcNow);
@@ -230,8 +235,8 @@ public class SettingsAndRunsTests(MonitorFixture f)
         }
     }
 
-    // Run rules: without a current run, stop answers no run and an update is refused; while one is
-    // current, adding another is refused, an empty mask is refused and an unknown path changes
+    // Run rules: without a current run, stop answers no run and an update is refused; of adds sent
+    // together one starts a run; while one is current, adding another is refused, an empty mask is refused and an unknown path changes
     // nothing; an end_time set to now ends the run, after which a new one may be added.
     [Fact]
     public async Task Runs_RefusalsAndEndingByEndTime()
@@ -245,12 +250,19 @@ public class SettingsAndRunsTests(MonitorFixture f)
         var second = new HardwareMonitoringRun { RunId = Guid.NewGuid().ToString("N"), StartTime = run.StartTime };
         try
         {
+            var racing = Enumerable.Range(0, 4).Select(_ => new HardwareMonitoringRun { RunId = Guid.NewGuid().ToString("N"), StartTime = run.StartTime });
+            var errors = await Task.WhenAll(racing.Select(r => Record.ExceptionAsync(() => f.Runs.AddMonitoringRunAsync(r).ResponseAsync)));
+            Assert.Single(errors, error => error is null);
+            await f.Runs.StopCurrentMonitoringRunAsync(Hm.None);
+
             await f.Runs.AddMonitoringRunAsync(run);
             var refused = await Assert.ThrowsAsync<RpcException>(() => f.Runs.AddMonitoringRunAsync(second).ResponseAsync);
             Assert.Equal(StatusCode.FailedPrecondition, refused.StatusCode);
             Assert.Contains(run.RunId, refused.Status.Detail);
             Assert.Equal(StatusCode.InvalidArgument, (await Assert.ThrowsAsync<RpcException>(() =>
                 f.Runs.UpdateCurrentMonitoringRunAsync(new UpdateCurrentRunRequest { StartTime = second.StartTime }).ResponseAsync)).StatusCode);
+            Assert.Equal(StatusCode.InvalidArgument, (await Assert.ThrowsAsync<RpcException>(() =>
+                f.Runs.UpdateCurrentMonitoringRunAsync(new UpdateCurrentRunRequest { UpdateMask = new() { Paths = { "start_time" } } }).ResponseAsync)).StatusCode);
             Assert.Equal(run, await f.Runs.UpdateCurrentMonitoringRunAsync(new UpdateCurrentRunRequest
             {
                 StartTime = Timestamp.FromDateTime(DateTime.UtcNow.AddDays(-1)),

@@ -41,6 +41,11 @@ public class HardwareMonitorSettingsService : Gen.HardwareMonitorSettings.Hardwa
                 "UpdateMask is required and must specify at least one field to update."));
         }
 
+        if (request.Settings == null)
+        {
+            throw new RpcException(new Status(StatusCode.InvalidArgument, "Settings is required."));
+        }
+
         // Paths are applied one by one in mask order. A validation error throws partway through,
         // so fields from earlier paths stay applied. A duplicate path just writes the same value
         // again.

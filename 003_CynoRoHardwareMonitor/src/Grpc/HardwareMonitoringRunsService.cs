@@ -87,6 +87,8 @@ public class HardwareMonitoringRunsService : Gen.HardwareMonitoringRuns.Hardware
             switch (path)
             {
                 case "start_time":
+                    if (request.StartTime is null)
+                        throw new RpcException(new Status(StatusCode.InvalidArgument, "start_time is in the update mask but not set."));
                     // Each masked field is written in its own repository call, so a start_time
                     // write can persist even if a later end_time write fails.
                     var updatedRunWithStartTime = await monitoringRunRepository.UpdateHardwareMonitoringRunAsync(new UpdateHardwareMonitoringRun
@@ -99,10 +101,12 @@ public class HardwareMonitoringRunsService : Gen.HardwareMonitoringRuns.Hardware
                     existingRun.StartTime = Timestamp.FromDateTime(DateTime.SpecifyKind(updatedRunWithStartTime.StartTime, DateTimeKind.Utc));
                     break;
                 case "end_time":
+                    // A masked end_time left unset clears the end time.
                     var updatedRunWithEndTime = await monitoringRunRepository.UpdateHardwareMonitoringRunAsync(new UpdateHardwareMonitoringRun
                     {
                         RunId = existingRun.RunId,
-                        EndTime = request.EndTime.ToDateTime()
+                        EndTime = request.EndTime?.ToDateTime(),
+                        ClearEndTime = request.EndTime is null
                     });
                     existingRun.EndTime = updatedRunWithEndTime.EndTime is DateTime endTime
                         ? Timestamp.FromDateTime(DateTime.SpecifyKind(endTime, DateTimeKind.Utc))

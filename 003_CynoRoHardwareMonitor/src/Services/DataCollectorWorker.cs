@@ -123,7 +123,14 @@ public class DataCollectorWorker : BackgroundService
         if (monitoringEnabledChanged || (intervalChanged && e.MonitoringEnabled))
         {
             _logger.LogInformation("Settings changed, restarting monitoring loop...");
-            _monitoringLoopTokenSource?.Cancel();
+            try
+            {
+                _monitoringLoopTokenSource?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // A new loop has just replaced and disposed this source; it reads the new settings.
+            }
         }
 
         // If monitoring was enabled, cancel the wait token to exit WaitForMonitoringEnabledAsync

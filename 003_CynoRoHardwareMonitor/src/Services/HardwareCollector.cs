@@ -256,9 +256,11 @@ public class HardwareCollector : IDisposable
                         }
                     }
 
-                    // If either part was not found it stays -1, so total ends up one less than the
-                    // other part, or -2 when both are missing.
-                    total = used + available;
+                    // If either part was not found, total stays at the -1 missing marker.
+                    if (used >= 0 && available >= 0)
+                    {
+                        total = used + available;
+                    }
 
                     snapshot.Rams.Add(new RamSnapshot(
                         HardwareId: hwId,

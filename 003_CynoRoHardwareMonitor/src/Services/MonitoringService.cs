@@ -17,6 +17,7 @@ namespace CynoRo.HardwareMonitor.Services
         private IServiceProvider serviceProvider;
         private Broadcaster<MonitoringRunState> stateBroadcaster;
         private bool _isMonitoringRunActive;
+        private readonly SemaphoreSlim _startLock = new(1, 1);
 
         /// <summary>
         /// Constructor for MonitoringService class
@@ -98,25 +99,34 @@ namespace CynoRo.HardwareMonitor.Services
         /// <returns>The created monitoring run with assigned RunId.</returns>
         public async Task<HardwareMonitoringRun> StartMonitoringRunAsync(HardwareMonitoringRun run)
         {
-            // Only one run may be active at a time; the check uses in-memory state, so it relies
-            // on Initialize having restored it from the database.
-            if (IsMonitoringRunActive)
+            await _startLock.WaitAsync();
+            try
             {
-                throw new InvalidOperationException("A monitoring run is already active. Stop it before starting a new one.");
-            }
+                // Only one run may be active at a time; the check uses in-memory state, so it relies
+                // on Initialize having restored it from the database, and concurrent starts wait
+                // their turn.
+                if (IsMonitoringRunActive)
+                {
+                    throw new InvalidOperationException("A monitoring run is already active. Stop it before starting a new one.");
+                }
 
-            using var scope = serviceProvider.CreateScope();
-            var repository = scope.ServiceProvider.GetRequiredService<MonitoringRunRepository>();
-            // The run is persisted first, so if the insert throws, the service stays inactive and
-            // no state change is broadcast.
-            var createdRun = await repository.AddHardwareMonitoringRunAsync(run);
+                using var scope = serviceProvider.CreateScope();
+                var repository = scope.ServiceProvider.GetRequiredService<MonitoringRunRepository>();
+                // The run is persisted first, so if the insert throws, the service stays inactive and
+                // no state change is broadcast.
+                var createdRun = await repository.AddHardwareMonitoringRunAsync(run);
             
-            // Mark monitoring as active and set CurrentRunId
-            IsMonitoringRunActive = true;
-            CurrentRunId = createdRun.RunId;
+                // Mark monitoring as active and set CurrentRunId
+                IsMonitoringRunActive = true;
+                CurrentRunId = createdRun.RunId;
             
-            logger.LogInformation("Monitoring run started with ID: {RunId}", createdRun.RunId);
-            return createdRun.ToHardwareMonitoringRun();
+                logger.LogInformation("Monitoring run started with ID: {RunId}", createdRun.RunId);
+                return createdRun.ToHardwareMonitoringRun();
+            }
+            finally
+            {
+                _startLock.Release();
+            }
         }
 
         /// <summary>

@@ -11,4 +11,6 @@ public class UpdateHardwareMonitoringRun
     public DateTime? StartTime { get; set; }
 
     public DateTime? EndTime { get; set; }
+
+    public bool ClearEndTime { get; set; }
 }

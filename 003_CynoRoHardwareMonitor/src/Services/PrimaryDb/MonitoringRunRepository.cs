@@ -87,13 +87,13 @@ public class MonitoringRunRepository
             parameters.Add("StartTime", run.StartTime.Value);
         }
 
-        if (run.EndTime.HasValue)
+        if (run.EndTime.HasValue || run.ClearEndTime)
         {
             setClauses.Add("end_time = @EndTime");
-            parameters.Add("EndTime", run.EndTime.Value);
+            parameters.Add("EndTime", run.EndTime);
         }
 
-        // An update with neither time set is rejected before any SQL is built.
+        // An update with neither time set nor the end time cleared is rejected before any SQL is built.
         if (setClauses.Count == 0)
         {
             throw new ArgumentException("No fields to update.");

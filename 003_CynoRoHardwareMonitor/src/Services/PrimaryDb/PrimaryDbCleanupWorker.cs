@@ -78,7 +78,15 @@ public class PrimaryDbCleanupWorker : BackgroundService
         if (_cachedRetentionSeconds != e.PrimaryDbRetentionSeconds)
         {
             logger.LogInformation("Settings changed, restarting Cleanup Worker");
-            _cleanupWorkerTokenSource?.Cancel();
+            try
+            {
+                _cleanupWorkerTokenSource?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The loop has just ended and disposed its source; the next loop reads the new
+                // retention.
+            }
         }
     }
 

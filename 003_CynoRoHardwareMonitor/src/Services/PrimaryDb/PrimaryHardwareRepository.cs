@@ -240,20 +240,20 @@ VALUES (@NetworkId, @NetworkName, @ObservedAt, @ObservedAt);",
 	}
 
 	/// <summary>
-	/// Null when the id is unknown. This query does not select gpu_brand, so the returned message
-	/// leaves the brand unset.
+	/// Null when the id is unknown.
 	/// </summary>
 	public async Task<Gpu?> GetGpuByIdAsync(string gpuId)
 	{
 		_dbContext.EnsureReady();
 
-		var gpu = await _dbContext.Connection.QuerySingleOrDefaultAsync<DbGpu>(@"SELECT g.id as ""Id"", g.gpu_id as ""GpuId"", g.gpu_name as ""GpuName"", g.memory_total_b as ""MemoryTotalB"" FROM gpus g WHERE g.gpu_id = @GpuId",
+		var gpu = await _dbContext.Connection.QuerySingleOrDefaultAsync<DbGpu>(@"SELECT g.id as ""Id"", g.gpu_id as ""GpuId"", g.gpu_name as ""GpuName"", g.gpu_brand as ""GpuBrand"", g.memory_total_b as ""MemoryTotalB"" FROM gpus g WHERE g.gpu_id = @GpuId",
 			new { GpuId = gpuId });
 
 		return gpu == null ? null : new Grpc.Gen.Gpu
 		{
 			GpuId = gpu.GpuId,
 			GpuName = gpu.GpuName,
+			GpuBrand = gpu.GpuBrand,
 			MemoryTotalB = gpu.MemoryTotalB
 		};
 	}
