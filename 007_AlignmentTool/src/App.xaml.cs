@@ -128,7 +128,7 @@ public partial class App: IDisposable
 
     public static double GetScaleFactor()
     {
-        var dpiValue = double.Parse(Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\Desktop\\WindowMetrics", "AppliedDPI", "96")?.ToString()!);
+        var dpiValue = double.Parse(Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\Desktop\\WindowMetrics", "AppliedDPI", "96")?.ToString() ?? "96");
         var scaleFactor = dpiValue / 96;
 
         // The result is the inverse of the display scaling. For example, AppliedDPI 144 gives 144
