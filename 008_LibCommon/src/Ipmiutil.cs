@@ -17,7 +17,7 @@ public abstract class Ipmiutil
         var exePath = Path.Combine(programFiles, "AV Daldetor", "CynoRo", toolsFolder, "ipmiutil", exeFile);
         if (!File.Exists(exePath)) throw new Exception("ipmiutil.exe not found");
         
-        var process = new Process();
+        using var process = new Process();
         var processInfo = new ProcessStartInfo
         {
             RedirectStandardOutput = true,

@@ -12,7 +12,18 @@ public abstract class ParentAttacher
         if (args.Length <= pIdIndex + 1) return;
         var success = int.TryParse(args[pIdIndex + 1], out var pId);
         if (!success) return;
-        var process = Process.GetProcessById(pId);
+        Process process;
+        try
+        {
+            process = Process.GetProcessById(pId);
+        }
+        catch (ArgumentException)
+        {
+            // The manager has already exited.
+            Environment.Exit(0);
+            return;
+        }
+
         process.EnableRaisingEvents = true;
         process.Exited += (_, _) => Environment.Exit(0);
     }

@@ -31,9 +31,16 @@ public sealed class ThrottledActionInvoker
     {
         await _invokeSemaphore.WaitAsync();
         _timer.Stop();
+        // Taken and cleared, so a tick queued before the stop does not run the same function again.
+        var funcToRun = _funcToRun;
+        _funcToRun = null;
         try
         {
-            if (_funcToRun != null) await _funcToRun();
+            if (funcToRun != null) await funcToRun();
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError("Scheduled action failed.", ex);
         }
         finally
         {

@@ -11,15 +11,7 @@ using CynoRo.NvidiaAgent;
 using LibCommon;
 
 var pipeName = ReadPipeName(args);
-try
-{
-    ParentAttacher.CloseWithParent();
-}
-catch (ArgumentException)
-{
-    Console.Error.WriteLine("Manager process is not running; exiting.");
-    return 0;
-}
+ParentAttacher.CloseWithParent();
 
 var options = NvidiaAgentSerialization.CreateSerializerOptions();
 var displaysFile = ResolveDisplaysFile(options);

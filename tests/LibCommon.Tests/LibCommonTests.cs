@@ -58,7 +58,8 @@ public sealed class LibCommonTests : IDisposable
         settingsUtil.Watch(settings =>
         {
             lock (changes) changes.Add(settings);
-            return Task.CompletedTask;
+            // A failing callback is logged; the changes after it are still reported.
+            return settings.IntervalMs == 750 ? Task.FromException(new IOException("callback failed")) : Task.CompletedTask;
         }, invocationDelay: 300);
 
         await settingsUtil.WriteSettingsAsync(new ToolSettings { IntervalMs = 500, Hidden = true });
@@ -71,5 +72,10 @@ public sealed class LibCommonTests : IDisposable
             var change = Assert.Single(changes);
             Assert.Equal(750, change.IntervalMs);
         }
+
+        await File.WriteAllTextAsync(settingsFile, "{\"intervalMs\":900}");
+        await Task.Delay(1500);
+        lock (changes)
+            Assert.Equal([750, 900], changes.Select(change => change.IntervalMs));
     }
 }
