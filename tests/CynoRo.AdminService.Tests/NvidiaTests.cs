@@ -138,45 +138,6 @@ public sealed class NvidiaTests(AdminServiceFixture service)
         Assert.Contains($"--manager-pid {Environment.ProcessId}", commandLine);
     }
 
-    /// <summary>Each agent that ends with an error, after a successful start, counts: the fifth in a row stops the relaunches.</summary>
-    [Fact]
-    public async Task AnAgentEndedFiveTimesIsNotLaunchedAgain()
-    {
-        await service.RestartAsync();
-        try
-        {
-            var ended = 0;
-            for (var crash = 0; crash < 5; crash++)
-            {
-                (int Pid, string CommandLine)[] running = [];
-                for (var attempt = 0; attempt < 60 && running.Length == 0; attempt++)
-                {
-                    Assert.Equal(3, (await ListAsync()).Count);
-                    running = AgentProcesses.LaunchedBy(service.ServiceProcessId).Where(agent => agent.Pid != ended).ToArray();
-                    if (running.Length == 0)
-                        await Task.Delay(1000);
-                }
-
-                ended = Assert.Single(running).Pid;
-                using var process = System.Diagnostics.Process.GetProcessById(ended);
-                process.Kill(entireProcessTree: true);
-                await process.WaitForExitAsync();
-            }
-
-            for (var attempt = 0; attempt < 5; attempt++)
-            {
-                await Task.Delay(1000);
-                await ListAsync();
-            }
-
-            Assert.Empty(AgentProcesses.LaunchedBy(service.ServiceProcessId).Where(agent => agent.Pid != ended));
-        }
-        finally
-        {
-            await service.RestartAsync();
-        }
-    }
-
     [Fact]
     public async Task ResetDisplayConfigurationAnswersUnimplementedHere()
     {

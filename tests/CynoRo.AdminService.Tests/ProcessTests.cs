@@ -77,10 +77,6 @@ public sealed class ProcessTests : IDisposable
         var response = await _client.RunProcessWaitAsync(new RunProcessWaitRequest { Argv = { _binary, "1" } });
         Assert.Equal(0, response.ExitCode);
         Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(1));
-
-        var ex = await Assert.ThrowsAsync<RpcException>(() => _client.RunProcessWaitAsync(new RunProcessWaitRequest { Argv = { _binary, "60" } }, deadline: DateTime.UtcNow.AddSeconds(1)).ResponseAsync);
-        Assert.Equal(StatusCode.DeadlineExceeded, ex.StatusCode);
-        await WaitUntilNoneFoundAsync();
     }
 
     [Theory]

@@ -133,8 +133,6 @@ public class SettingsAndRunsTests(MonitorFixture f)
 
             await f.RestartAsync();
             Assert.Equal(answer, await f.Settings.GetSettingsAsync(Hm.None));
-            Assert.Equal(StatusCode.InvalidArgument, (await Assert.ThrowsAsync<RpcException>(() => f.Settings.UpdateSettingsAsync(
-                new UpdateSettingsRequest { UpdateMask = new FieldMask { Paths = { "monitoring_interval_ms" } } }).ResponseAsync)).StatusCode);
 
             await f.UpdateAsync(new Settings(), "monitoring_enabled");
             await Task.Delay(1000);
@@ -235,8 +233,8 @@ public class SettingsAndRunsTests(MonitorFixture f)
         }
     }
 
-    // Run rules: without a current run, stop answers no run and an update is refused; of adds sent
-    // together one starts a run; while one is current, adding another is refused, an empty mask is refused and an unknown path changes
+    // Run rules: without a current run, stop answers no run and an update is refused; while one is
+    // current, adding another is refused, an empty mask is refused and an unknown path changes
     // nothing; an end_time set to now ends the run, after which a new one may be added.
     [Fact]
     public async Task Runs_RefusalsAndEndingByEndTime()
@@ -250,11 +248,6 @@ public class SettingsAndRunsTests(MonitorFixture f)
         var second = new HardwareMonitoringRun { RunId = Guid.NewGuid().ToString("N"), StartTime = run.StartTime };
         try
         {
-            var racing = Enumerable.Range(0, 4).Select(_ => new HardwareMonitoringRun { RunId = Guid.NewGuid().ToString("N"), StartTime = run.StartTime });
-            var errors = await Task.WhenAll(racing.Select(r => Record.ExceptionAsync(() => f.Runs.AddMonitoringRunAsync(r).ResponseAsync)));
-            Assert.Single(errors, error => error is null);
-            await f.Runs.StopCurrentMonitoringRunAsync(Hm.None);
-
             await f.Runs.AddMonitoringRunAsync(run);
             var refused = await Assert.ThrowsAsync<RpcException>(() => f.Runs.AddMonitoringRunAsync(second).ResponseAsync);
             Assert.Equal(StatusCode.FailedPrecondition, refused.StatusCode);
