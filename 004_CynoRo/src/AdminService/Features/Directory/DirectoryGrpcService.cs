@@ -26,14 +26,14 @@ public sealed class DirectoryGrpcService(IConfiguration configuration, ILogger<D
             throw new RpcException(new Status(StatusCode.InvalidArgument, "path must not be empty."));
         }
 
-        string relative = Path.GetRelativePath(_root, Path.GetFullPath(request.Path));
-        if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal) || Path.IsPathRooted(relative))
-        {
-            throw new RpcException(new Status(StatusCode.PermissionDenied, $"path must lie under {_root}."));
-        }
-
         try
         {
+            string relative = Path.GetRelativePath(_root, Path.GetFullPath(request.Path));
+            if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar, StringComparison.Ordinal) || Path.IsPathRooted(relative))
+            {
+                throw new RpcException(new Status(StatusCode.PermissionDenied, $"path must lie under {_root}."));
+            }
+
             DirectoryInfo directory = System.IO.Directory.CreateDirectory(request.Path);
             SecurityIdentifier usersIdentity = new(WellKnownSidType.BuiltinUsersSid, null);
 
