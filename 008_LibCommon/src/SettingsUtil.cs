@@ -58,9 +58,9 @@ public class SettingsUtil<TSettings> where TSettings : class, new()
         await EnsureSettingsFileExists();
         try
         {
-            var settings = await File.ReadAllTextAsync(SettingsFile);
-            Logger.LogInfo($"Reading settings from {SettingsFile}: {settings.Trim()}");
-            return JsonSerializer.Deserialize<TSettings>(settings, _serializeOptions);
+            var json = await File.ReadAllTextAsync(SettingsFile);
+            Logger.LogInfo($"Reading settings from {SettingsFile}: {json.Trim()}");
+            return JsonSerializer.Deserialize<TSettings>(json, _serializeOptions);
         }
         catch (Exception ex)
         {
