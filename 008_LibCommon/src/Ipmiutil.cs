@@ -18,7 +18,7 @@ public abstract class Ipmiutil
         if (!File.Exists(exePath)) throw new Exception("ipmiutil.exe not found");
         
         using var process = new Process();
-        var processInfo = new ProcessStartInfo
+        process.StartInfo = new ProcessStartInfo
         {
             RedirectStandardOutput = true,
             CreateNoWindow = true,
@@ -26,12 +26,10 @@ public abstract class Ipmiutil
             FileName = exePath,
             Arguments = args,
         };
-        process.StartInfo = processInfo;
         process.Start();
         
         var outputTask = process.StandardOutput.ReadToEndAsync();
         await process.WaitForExitAsync();
-        var output = await outputTask;
-        return output;
+        return await outputTask;
     }
 }
