@@ -10,8 +10,7 @@ public abstract class ParentAttacher
         var pIdIndex = Array.IndexOf(args, "--manager-pid");
         if (pIdIndex == -1) return;
         if (args.Length <= pIdIndex + 1) return;
-        var success = int.TryParse(args[pIdIndex + 1], out var pId);
-        if (!success) return;
+        if (!int.TryParse(args[pIdIndex + 1], out var pId)) return;
         Process process;
         try
         {
