@@ -49,7 +49,7 @@ public class Logger
     {
         Trace.WriteLine($"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{type}] {GetCallerInfo()}");
         Trace.Indent();
-        if (message != string.Empty) Trace.WriteLine($"{message}");
+        if (message != string.Empty) Trace.WriteLine(message);
         if (ex != null)
         {
             Trace.WriteLine("Exception: " + ex.Message);
