@@ -4,7 +4,6 @@ using Grpc.Net.Client;
 using Google.Protobuf.WellKnownTypes;
 using LibCommon;
 using CynoRo.AdminService.Grpc;
-using IGrpcEmpty = Google.Protobuf.WellKnownTypes.Empty;
 
 namespace Overlay;
 
@@ -157,14 +156,14 @@ public static class NvidiaStatusClient
                 using var channel = GrpcChannel.ForAddress(address);
                 var client = new NvidiaService.NvidiaServiceClient(channel);
                 var syncClient = new DisplaySyncService.DisplaySyncServiceClient(channel);
-                var response = client.ListDisplays(new IGrpcEmpty(), deadline: DateTime.UtcNow.Add(RequestTimeout));
+                var response = client.ListDisplays(new Empty(), deadline: DateTime.UtcNow.Add(RequestTimeout));
                 SyncSystemStatus? syncStatus = null;
 
                 // Sync status is optional. If it fails, only the [SYNC] marks and the incoming
                 // label are lost; the display list is still returned.
                 try
                 {
-                    syncStatus = syncClient.GetSyncStatus(new IGrpcEmpty(), deadline: DateTime.UtcNow.Add(RequestTimeout));
+                    syncStatus = syncClient.GetSyncStatus(new Empty(), deadline: DateTime.UtcNow.Add(RequestTimeout));
                 }
                 catch (Exception ex)
                 {
@@ -346,23 +345,23 @@ public static class NvidiaStatusClient
             portName = display.DisplayId;
         }
 
-        string gpuKey = display.DisplayId?.Trim() ?? string.Empty;
-        string resolvedGpuKey = gpuName;
+        string displayId = display.DisplayId?.Trim() ?? string.Empty;
+        string gpuKey = gpuName;
 
-        if (!string.IsNullOrWhiteSpace(gpuKey))
+        if (!string.IsNullOrWhiteSpace(displayId))
         {
-            var parts = gpuKey.Split(':');
+            var parts = displayId.Split(':');
 
             if (parts.Length >= 2 && !string.IsNullOrWhiteSpace(parts[1]))
             {
-                resolvedGpuKey = parts[1];
+                gpuKey = parts[1];
             }
             else
             {
-                resolvedGpuKey = gpuKey;
+                gpuKey = displayId;
             }
         }
 
-        return (resolvedGpuKey, gpuName, portName);
+        return (gpuKey, gpuName, portName);
     }
 }
