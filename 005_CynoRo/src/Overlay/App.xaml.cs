@@ -62,8 +62,7 @@ namespace Overlay
             // alive.
             AppDomain.CurrentDomain.UnhandledException += (sender, args) =>
             {
-                Exception exception = (Exception)args.ExceptionObject;
-                Logger.LogError("Unhandled exception", exception);
+                Logger.LogError("Unhandled exception", (Exception)args.ExceptionObject);
             };
             base.OnStartup(e);
         }
@@ -135,23 +134,23 @@ namespace Overlay
                 foreach (var displayGroup in NvidiaStatusClient.GetDisplays().GroupBy(display => display.GpuKey))
                 {
                     var displays = displayGroup.ToList();
-                    var nicLine = TruncateWithEllipsis(displays[0].GpuName, DisplayGpuNameMaxLength);
+                    var headerLine = TruncateWithEllipsis(displays[0].GpuName, DisplayGpuNameMaxLength);
                     yield return new OverlayEntry
                     {
-                        Text = nicLine,
+                        Text = headerLine,
                         FontSize = DisplayGroupFontSize,
                         Kind = OverlayEntryKind.DisplayGroupHeader
                     };
-                    Logger.LogDebug(nicLine);
+                    Logger.LogDebug(headerLine);
 
                     foreach (var display in displays)
                     {
-                        string suffix = display.HasOverride ? " [EDID]" : "";
+                        string edidSuffix = display.HasOverride ? " [EDID]" : "";
                         string syncSuffix = display.HasSync ? " [SYNC]" : "";
                         // Invariant culture keeps a dot as the decimal separator. For example,
                         // 59.94 is shown as "59.940".
                         string hz = display.RefreshRateHz.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
-                        var displayLine = $"{FormatDisplayPortName(display.PortName)}: {display.Width} x {display.Height} @ {hz} Hz{suffix}{syncSuffix}";
+                        var displayLine = $"{FormatDisplayPortName(display.PortName)}: {display.Width} x {display.Height} @ {hz} Hz{edidSuffix}{syncSuffix}";
                         yield return new OverlayEntry
                         {
                             Text = displayLine,
@@ -162,12 +161,12 @@ namespace Overlay
                     }
                 }
 
-                string? incomingSyncLine = NvidiaStatusClient.GetIncomingSyncLabel();
-                if (!string.IsNullOrWhiteSpace(incomingSyncLine))
+                string? incomingSyncLabel = NvidiaStatusClient.GetIncomingSyncLabel();
+                if (!string.IsNullOrWhiteSpace(incomingSyncLabel))
                 {
-                    var nicLine = $"Incoming: {incomingSyncLine}";
-                    yield return new OverlayEntry { Text = nicLine, FontSize = DisplayOutputFontSize };
-                    Logger.LogDebug(nicLine);
+                    var incomingLine = $"Incoming: {incomingSyncLabel}";
+                    yield return new OverlayEntry { Text = incomingLine, FontSize = DisplayOutputFontSize };
+                    Logger.LogDebug(incomingLine);
                 }
             }
 
@@ -180,9 +179,9 @@ namespace Overlay
                 // The line is skipped entirely when no version string comes back.
                 if (Brasarix.GetDefaultVersion() is string version)
                 {
-                    var nicLine = "BRASARIX " + version;
-                    yield return new OverlayEntry { Text = nicLine };
-                    Logger.LogDebug(nicLine);
+                    var versionLine = "BRASARIX " + version;
+                    yield return new OverlayEntry { Text = versionLine };
+                    Logger.LogDebug(versionLine);
                 }
             }
 
@@ -192,16 +191,15 @@ namespace Overlay
 
                 if (os is not null)
                 {
-                    var nicLine = os;
-                    yield return new OverlayEntry { Text = nicLine };
-                    Logger.LogDebug(nicLine);
+                    yield return new OverlayEntry { Text = os };
+                    Logger.LogDebug(os);
                 }
 
                 if (pxi is not null)
                 {
-                    var nicLine = "PXi " + pxi;
-                    yield return new OverlayEntry { Text = nicLine };
-                    Logger.LogDebug(nicLine);
+                    var pxiLine = "PXi " + pxi;
+                    yield return new OverlayEntry { Text = pxiLine };
+                    Logger.LogDebug(pxiLine);
                 }
             }
         }
@@ -285,7 +283,7 @@ namespace Overlay
 
             // UpdateInterval is in milliseconds, so the default 3000 means a refresh every 3 s.
             _timer = new System.Timers.Timer(_settings.UpdateInterval);
-            _timer.Elapsed += (o, x) =>
+            _timer.Elapsed += (_, _) =>
             {
                 UpdateOverlay(_settings);
                 // The interval is re-read after each tick, so a changed setting takes effect from
