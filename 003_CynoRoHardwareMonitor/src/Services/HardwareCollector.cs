@@ -77,7 +77,7 @@ public class HardwareCollector : IDisposable
             }
 
             // LHM Name → [(HardwareId, Name, Index), ...] 매핑
-            var modelToSerials = lhmStorages
+            var modelToLhmDrives = lhmStorages
                 .Select((d, i) => (d.Id, d.Name, i))
                 .GroupBy(d => d.Name, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(
@@ -97,19 +97,19 @@ public class HardwareCollector : IDisposable
                 );
 
             // 결과 매핑
-            foreach (var (model, lhmDrives) in modelToSerials)
+            foreach (var (model, lhmDrives) in modelToLhmDrives)
             {
                 // Model 문자열이 일치하면 순서대로 매칭
-                if (modelToWmiDrives.TryGetValue(model, out var wmiDriveWithModel))
+                if (modelToWmiDrives.TryGetValue(model, out var wmiDrivesWithModel))
                 {
                     // Drives with the same model are paired by enumeration order; if LHM lists 3
                     // drives of one model and WMI lists 2, only the first 2 get serials.
-                    int matchCount = Math.Min(lhmDrives.Count, wmiDriveWithModel.Count);
+                    int matchCount = Math.Min(lhmDrives.Count, wmiDrivesWithModel.Count);
                     for (int i = 0; i < matchCount; i++)
                     {
                         // Indexer assignment, so a repeated identifier keeps the last serial
                         // instead of throwing.
-                        _serialByHardwareId[lhmDrives[i].Id] = wmiDriveWithModel[i].Serial;
+                        _serialByHardwareId[lhmDrives[i].Id] = wmiDrivesWithModel[i].Serial;
                     }
                 }
             }
@@ -149,7 +149,7 @@ public class HardwareCollector : IDisposable
                     // missing, not as zero.
                     double cpuLoad = -1;
                     double cpuTemp = -1;
-                    var coreTemps = new Dictionary<string, double>();
+                    var threadLoads = new Dictionary<string, double>();
                     double totalCoreTemp = 0;
                     int coreTempCount = 0;
 
@@ -186,9 +186,7 @@ public class HardwareCollector : IDisposable
                                 }
                                 else if (sensor.Name.StartsWith("CPU Core #"))
                                 {
-                                    // Despite the name, this map holds per-core load percentages
-                                    // keyed by sensor identifier, not temperatures.
-                                    coreTemps[sensor.Identifier.ToString()] = sensor.Value.Value;
+                                    threadLoads[sensor.Identifier.ToString()] = sensor.Value.Value;
                                 }
                             }
                         }
@@ -208,7 +206,7 @@ public class HardwareCollector : IDisposable
                         ObservedAt: now,
                         LoadPercentage: cpuLoad,
                         TemperatureInC: cpuTemp,
-                        ThreadLoadPercentages: coreTemps
+                        ThreadLoadPercentages: threadLoads
                     ));
                 }
                 else if (hardware.HardwareType == HardwareType.Memory)
