@@ -94,9 +94,8 @@ public partial class App: IDisposable
             var displayName = $"{match.Groups["name"]} {match.Groups["id"]}";
             var screenResolution = screen.Bounds;
             var patternDialog = new TestpatternView(patternSettings, machineName, displayName, scaleFactor);
-            patternDialog.IsVisibleChanged += (_,
-                // If the user manually closes a window all remaining windows will be closed
-                _) =>
+            // If the user manually closes a window all remaining windows will be closed
+            patternDialog.IsVisibleChanged += (_, _) =>
             {
                 // Hiding any one window ends the whole process.
                 if (patternDialog.Visibility == Visibility.Hidden)
