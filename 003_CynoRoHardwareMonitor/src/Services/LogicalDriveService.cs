@@ -82,12 +82,12 @@ public partial class LogicalDriveService
             }
 
             // 2단계: Win32_DiskDriveToDiskPartition에서 Partition→Disk 매핑 구축
-            var diskPartitions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var partitionToDisk = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-            using (var groupSearcher = new ManagementEx.ManagementObjectSearcher(
+            using (var partitionSearcher = new ManagementEx.ManagementObjectSearcher(
                 "SELECT * FROM Win32_DiskDriveToDiskPartition"))
             {
-                foreach (ManagementEx.ManagementObject obj in groupSearcher.Get())
+                foreach (ManagementEx.ManagementObject obj in partitionSearcher.Get())
                 {
                     var antecedent = (obj["Antecedent"]?.ToString()) ?? "";
                     var dependent = (obj["Dependent"]?.ToString()) ?? "";
@@ -97,7 +97,7 @@ public partial class LogicalDriveService
                     {
                         // Each partition belongs to one disk; a repeated partition keeps the last
                         // disk seen.
-                        diskPartitions[partitionId] = deviceId;
+                        partitionToDisk[partitionId] = deviceId;
                     }
                 }
             }
@@ -112,13 +112,13 @@ public partial class LogicalDriveService
                 {
                     var antecedent = (obj["Antecedent"]?.ToString()) ?? "";
                     var dependent = (obj["Dependent"]?.ToString()) ?? "";
-                    var partIdAnte = ExtractDeviceId(antecedent);
-                    var ldId = ExtractDeviceId(dependent);
-                    if (partIdAnte != null && ldId != null)
+                    var partitionId = ExtractDeviceId(antecedent);
+                    var logicalDriveId = ExtractDeviceId(dependent);
+                    if (partitionId != null && logicalDriveId != null)
                     {
                         // Keys are drive letters such as "C:", matching the Caption used for
                         // lookup below.
-                        logicalDriveToPartition[ldId] = partIdAnte;
+                        logicalDriveToPartition[logicalDriveId] = partitionId;
                     }
                 }
             }
@@ -147,7 +147,7 @@ public partial class LogicalDriveService
                     // empty rather than failing the drive.
                     if (logicalDriveToPartition.TryGetValue(caption, out var partitionId))
                     {
-                        if (diskPartitions.TryGetValue(partitionId, out var diskDeviceId))
+                        if (partitionToDisk.TryGetValue(partitionId, out var diskDeviceId))
                         {
                             if (diskDriveSerialMap.TryGetValue(diskDeviceId, out var serial))
                             {
