@@ -203,10 +203,10 @@ public static class NvidiaStatusClient
             if (display.Connection is not { } connection)
                 continue;
 
-            bool showConnected = connection.IsPhysicallyConnected;
-            bool showEdidOnly = connection.EdidSource == EdidSourceType.EdidSourceFile;
+            bool isConnected = connection.IsPhysicallyConnected;
+            bool hasFileEdid = connection.EdidSource == EdidSourceType.EdidSourceFile;
 
-            if (!showConnected && !showEdidOnly)
+            if (!isConnected && !hasFileEdid)
                 continue;
 
             var (gpuKey, gpuName, portName) = GetDisplayIdentity(display);
@@ -240,7 +240,7 @@ public static class NvidiaStatusClient
                 Width = width,
                 Height = height,
                 RefreshRateHz = refreshRate,
-                HasOverride = showEdidOnly,
+                HasOverride = hasFileEdid,
                 HasSync = syncedDisplayIds.Contains(display.DisplayId)
             });
         }
