@@ -98,7 +98,7 @@ public class SqliteTarget : IMetricsTarget
 
             // RETURNING id gives the new sample row's id, which each thread row stores as its
             // parent link. The type is int, so ids beyond the Int32 range would not fit.
-            var cpuSnapshotId = await _connection.QuerySingleAsync<int>(
+            var cpuMetricsId = await _connection.QuerySingleAsync<int>(
                 """
                 INSERT INTO cpu_metrics (cpu_id, temperature_in_c, load_percentage, timestamp, monitoring_run_id)
                 VALUES (@CpuId, @TemperatureInC, @LoadPercentage, @Timestamp, @MonitoringRunId)
@@ -124,7 +124,7 @@ public class SqliteTarget : IMetricsTarget
                     """,
                     new
                     {
-                        CpuMetricsId = cpuSnapshotId,
+                        CpuMetricsId = cpuMetricsId,
                         ThreadId = thread.Key,
                         LoadPercentage = thread.Value,
                         MonitoringRunId = monitoringRunId

@@ -119,8 +119,8 @@ public class PrimaryDbCleanupWorker : BackgroundService
                     var cleanupService = scope.ServiceProvider.GetRequiredService<PrimaryDbCleanupService>();
                     // True means rows were deleted and more may remain, so the next pass runs
                     // after 2 seconds instead of 15 minutes.
-                    var deletedMoreRows = await cleanupService.CleanupExpiredMetricsAsync(cancellationToken: _cleanupWorkerTokenSource.Token);
-                    var delay = deletedMoreRows
+                    var hasMoreBacklog = await cleanupService.CleanupExpiredMetricsAsync(cancellationToken: _cleanupWorkerTokenSource.Token);
+                    var delay = hasMoreBacklog
                         ? CatchUpCleanupDelay
                         : IdleCleanupDelay;
 
