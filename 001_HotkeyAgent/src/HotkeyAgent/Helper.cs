@@ -27,15 +27,15 @@ class Helper
     var monitors = Screen.AllScreens;
     // Wraps to the first screen after the last; e.g. three screens, cursor on index 2, gives index
     // 0.
-    var currentMonitor = (int)(PointToScreenIndex(System.Windows.Forms.Control.MousePosition) + 1) % monitors.Length;
-    var monitor = monitors[currentMonitor];
+    var nextMonitor = (PointToScreenIndex(System.Windows.Forms.Control.MousePosition) + 1) % monitors.Length;
+    var monitor = monitors[nextMonitor];
     var bounds = monitor.Bounds;
-    var dpiX = bounds.X;
-    var dpiY = bounds.Y;
-    var dpiWidth = bounds.Width;
-    var dpiHeight = bounds.Height;
-    var x = (int)(dpiX + dpiWidth / 2.0);
-    var y = (int)(dpiY + dpiHeight / 2.0);
+    var left = bounds.X;
+    var top = bounds.Y;
+    var width = bounds.Width;
+    var height = bounds.Height;
+    var x = (int)(left + width / 2.0);
+    var y = (int)(top + height / 2.0);
 
     PInvoke.SetCursorPos(x, y);
   }
