@@ -92,7 +92,7 @@ public partial class App: IDisposable
             // "\\.\DISPLAY1" gives "DISPLAY 1". With no match, both groups are empty.
             var match = Regex.Match(screen.DeviceName, @"\\\\\.\\(?'name'[A-Za-z]+)(?'id'\d+)");
             var displayName = $"{match.Groups["name"]} {match.Groups["id"]}";
-            var screenResolution = screen.Bounds;
+            var bounds = screen.Bounds;
             var patternDialog = new TestpatternView(patternSettings, machineName, displayName, scaleFactor);
             // If the user manually closes a window all remaining windows will be closed
             patternDialog.IsVisibleChanged += (_, _) =>
@@ -110,10 +110,10 @@ public partial class App: IDisposable
             patternDialog.WindowStartupLocation = WindowStartupLocation.Manual;
             // Screen bounds are in physical pixels, and multiplying by the factor converts them to
             // WPF device-independent units.
-            patternDialog.Left = screenResolution.X * scaleFactor;
-            patternDialog.Top = screenResolution.Y * scaleFactor;
-            patternDialog.Width = screenResolution.Width * scaleFactor;
-            patternDialog.Height = screenResolution.Height * scaleFactor;
+            patternDialog.Left = bounds.X * scaleFactor;
+            patternDialog.Top = bounds.Y * scaleFactor;
+            patternDialog.Width = bounds.Width * scaleFactor;
+            patternDialog.Height = bounds.Height * scaleFactor;
 
             patternDialogs.Add(patternDialog);
         }
