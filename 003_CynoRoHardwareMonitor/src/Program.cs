@@ -64,8 +64,8 @@ internal class Program
             }
 
             // Disable connection pooling for the SQLite connections.
-            var readConnectionString = new SqliteConnectionStringBuilder(sqliteConnectionString) { Pooling = false }.ConnectionString;
-            builder.Services.AddScoped(_ => new SqliteConnection(readConnectionString));
+            var unpooledConnectionString = new SqliteConnectionStringBuilder(sqliteConnectionString) { Pooling = false }.ConnectionString;
+            builder.Services.AddScoped(_ => new SqliteConnection(unpooledConnectionString));
             builder.Services.AddScoped<PrimaryDbContext>();
             // Singleton, so it cannot depend on the scoped SqliteConnection registered above.
             builder.Services.AddSingleton<PrimaryDbSchemaManager>();
