@@ -25,11 +25,11 @@ try
 
     builder.Host.UseWindowsService();
     if (OperatingSystem.IsWindows())
-    builder.Logging.AddEventLog(new EventLogSettings
-    {
-        SourceName = "CynoRo.AdminService",
-        LogName = "Application"
-    });
+        builder.Logging.AddEventLog(new EventLogSettings
+        {
+            SourceName = "CynoRo.AdminService",
+            LogName = "Application"
+        });
 
     builder.Services.AddNvidiaServices();
     builder.Services.AddDisplaySyncServices();
