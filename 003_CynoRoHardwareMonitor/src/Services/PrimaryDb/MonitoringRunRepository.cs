@@ -24,9 +24,8 @@ public class MonitoringRunRepository
                   FROM monitoring_runs mr
                   ORDER BY mr.start_time DESC
                   """;
-        var monitoringRuns = await _dbContext.Connection.QueryAsync<DbHardwareMonitoringRun>(
+        return await _dbContext.Connection.QueryAsync<DbHardwareMonitoringRun>(
             sql);
-        return monitoringRuns;
     }
 
     /// <summary>
@@ -44,8 +43,7 @@ public class MonitoringRunRepository
                   LIMIT 1
                   """;
 
-        var monitoringRuns = await _dbContext.Connection.QuerySingleOrDefaultAsync<DbHardwareMonitoringRun>(sql);
-        return monitoringRuns;
+        return await _dbContext.Connection.QuerySingleOrDefaultAsync<DbHardwareMonitoringRun>(sql);
     }
 
     /// <summary>
@@ -61,14 +59,12 @@ public class MonitoringRunRepository
                   RETURNING id as "Id", run_id as "RunId", start_time as "StartTime", end_time as "EndTime";
                   """;
 
-        var monitoringRun = await _dbContext.Connection.QuerySingleAsync<DbHardwareMonitoringRun>(sql, new
+        return await _dbContext.Connection.QuerySingleAsync<DbHardwareMonitoringRun>(sql, new
         {
             run.RunId,
             StartTime = run.StartTime.ToDateTime(),
             EndTime = run.EndTime?.ToDateTime()
         });
-
-        return monitoringRun;
     }
 
     /// <summary>
@@ -109,7 +105,6 @@ public class MonitoringRunRepository
 
         // QuerySingleAsync throws when no run has this run id, so a missing run surfaces as an
         // exception rather than null.
-        var monitoringRun = await _dbContext.Connection.QuerySingleAsync<DbHardwareMonitoringRun>(sql, parameters);
-        return monitoringRun;
+        return await _dbContext.Connection.QuerySingleAsync<DbHardwareMonitoringRun>(sql, parameters);
     }
 }

@@ -514,10 +514,9 @@ public class PrimaryDbReadService
             new { CpuId = cpuId, FromTimestamp = fromTimestamp, ToTimestamp = toTimestamp }
         );
 
-        var alias = "cm";
         // The alias must match the table alias in the aggregated query, because the bucket
         // expression is spliced into that SQL as text.
-        var grouping = PickBucket(count, alias);
+        var grouping = PickBucket(count, "cm");
 
         DbCpuMetrics[] historicalMetrics;
         // "raw" is the signal from PickBucket for at most 500 rows. In that case individual rows
@@ -647,8 +646,7 @@ public class PrimaryDbReadService
             new { RamId = ramId, FromTimestamp = fromTimestamp, ToTimestamp = toTimestamp }
         );
 
-        var alias = "rm";
-        var grouping = PickBucket(count, alias);
+        var grouping = PickBucket(count, "rm");
 
         DbRamMetrics[] historicalMetrics;
         // At or below 500 matching rows, stored rows are returned one by one.
@@ -769,8 +767,7 @@ public class PrimaryDbReadService
             new { GpuId = gpuId, FromTimestamp = fromTimestamp, ToTimestamp = toTimestamp }
         );
 
-        var alias = "gm";
-        var grouping = PickBucket(count, alias);
+        var grouping = PickBucket(count, "gm");
 
         DbGpuMetrics[] historicalMetrics;
         if (grouping == "raw")
@@ -892,8 +889,7 @@ public class PrimaryDbReadService
             new { DiskId = diskId, FromTimestamp = fromTimestamp, ToTimestamp = toTimestamp }
         );
 
-        var alias = "dm";
-        var grouping = PickBucket(count, alias);
+        var grouping = PickBucket(count, "dm");
 
         DbDiskMetrics[] historicalMetrics;
         if (grouping == "raw")
@@ -1012,8 +1008,7 @@ public class PrimaryDbReadService
             new { NetworkId = networkId, FromTimestamp = fromTimestamp, ToTimestamp = toTimestamp }
         );
 
-        var alias = "nm";
-        var grouping = PickBucket(count, alias);
+        var grouping = PickBucket(count, "nm");
 
         DbNetworkMetrics[] historicalMetrics;
         if (grouping == "raw")
