@@ -15,10 +15,10 @@ public partial class PrimaryPopup
     var source = PresentationSource.FromVisual(this);
     // The factors are scale ratios, e.g. 1.5 at 144 DPI; 96 as a fallback only applies before the
     // window has a source.
-    var dpiX = source?.CompositionTarget?.TransformToDevice.M11 ?? 96;
-    var dpiY = source?.CompositionTarget?.TransformToDevice.M22 ?? 96;
+    var scaleX = source?.CompositionTarget?.TransformToDevice.M11 ?? 96;
+    var scaleY = source?.CompositionTarget?.TransformToDevice.M22 ?? 96;
     // Divide device pixels by the scale to get WPF units, then centre the popup on the point.
-    Left = p.X / dpiX - ActualWidth / 2;
-    Top = p.Y / dpiY - ActualHeight / 2;
+    Left = p.X / scaleX - ActualWidth / 2;
+    Top = p.Y / scaleY - ActualHeight / 2;
   }
 }
