@@ -128,10 +128,10 @@ public partial class App: IDisposable
     public static double GetScaleFactor()
     {
         var dpiValue = double.Parse(Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\Desktop\\WindowMetrics", "AppliedDPI", "96")?.ToString() ?? "96");
-        var scaleFactor = dpiValue / 96;
+        var displayScaling = dpiValue / 96;
 
         // The result is the inverse of the display scaling. For example, AppliedDPI 144 gives 144
         // / 96 = 1.5 and a factor of 100 / 150 ≈ 0.667, while 96 DPI gives 1.
-        return 100.0 / (100.0 * scaleFactor);
+        return 100.0 / (100.0 * displayScaling);
     }
 }
