@@ -137,8 +137,7 @@ public sealed class ScheduledTaskManager(ILogger<ScheduledTaskManager> logger) :
         if (folder == null)
           return result;
 
-        var tasks = folder.GetTasks();
-        foreach (var task in tasks)
+        foreach (var task in folder.GetTasks())
         {
           var entry = MapTask(task);
           if (entry != null)
@@ -208,9 +207,8 @@ public sealed class ScheduledTaskManager(ILogger<ScheduledTaskManager> logger) :
       {
         if (t is LogonTrigger lt)
         {
-          var typeStr = "logon";
           var delayStr = lt.Delay != TimeSpan.Zero ? PrettifyDuration(lt.Delay) : "";
-          triggers.Add(new ScheduledTaskTriggerEntry(typeStr, delayStr));
+          triggers.Add(new ScheduledTaskTriggerEntry("logon", delayStr));
         }
       }
 
