@@ -110,7 +110,7 @@ public class GlobalKeyboardHook : IDisposable
 
       // Left and right keys share one flag, so releasing either clears it even if the other is
       // still held.
-      if (modifierKey != 0)
+      if (modifierKey != ModifierKeys.None)
       {
         if (isKeyDown)
         {
