@@ -42,17 +42,16 @@ public class DisplayUtil
     devMode.dmPosition.y = 0;
 
     // Set this display as the primary display.
-    NativeMethods.ChangeDisplaySettingsEx(displayDevice.DeviceName, ref devMode, 0, ChangeDisplaySettingsFlags.CDS_UPDATEREGISTRY | ChangeDisplaySettingsFlags.CDS_SET_PRIMARY | ChangeDisplaySettingsFlags.CDS_NORESET, (nint)0);
+    NativeMethods.ChangeDisplaySettingsEx(displayDevice.DeviceName, ref devMode, 0, ChangeDisplaySettingsFlags.CDS_UPDATEREGISTRY | ChangeDisplaySettingsFlags.CDS_SET_PRIMARY | ChangeDisplaySettingsFlags.CDS_NORESET, 0);
 
     // Iterate all the displays and position relatively to the previous primary display.
     // That way position of secondary displays stay the same as they were configured.
     displayDevice = new DISPLAY_DEVICE();
     displayDevice.cb = Marshal.SizeOf(displayDevice);
-    uint modeIndex = 0;
-    while (NativeMethods.EnumDisplayDevices(null, modeIndex, ref displayDevice, 0))
+    uint deviceIndex = 0;
+    while (NativeMethods.EnumDisplayDevices(null, deviceIndex, ref displayDevice, 0))
     {
-      var secondary = displayDevice.StateFlags.HasFlag(DisplayDeviceStateFlags.AttachedToDesktop) && modeIndex != displayId;
-      if (secondary)
+      if (displayDevice.StateFlags.HasFlag(DisplayDeviceStateFlags.AttachedToDesktop) && deviceIndex != displayId)
       {
         displayDevice.cb = Marshal.SizeOf(displayDevice);
         var secondaryDevMode = new DEVMODE();
@@ -61,15 +60,15 @@ public class DisplayUtil
         // display at (0,0) to (-1920,0).
         secondaryDevMode.dmPosition.x -= displayX;
         secondaryDevMode.dmPosition.y -= displayY;
-        NativeMethods.ChangeDisplaySettingsEx(displayDevice.DeviceName, ref secondaryDevMode, 0, ChangeDisplaySettingsFlags.CDS_UPDATEREGISTRY | ChangeDisplaySettingsFlags.CDS_NORESET, (nint)0);
+        NativeMethods.ChangeDisplaySettingsEx(displayDevice.DeviceName, ref secondaryDevMode, 0, ChangeDisplaySettingsFlags.CDS_UPDATEREGISTRY | ChangeDisplaySettingsFlags.CDS_NORESET, 0);
       }
 
       // Reset before each call because the size field must be set on every enumeration.
       displayDevice.cb = Marshal.SizeOf(displayDevice);
-      modeIndex++;
+      deviceIndex++;
     }
 
     // Null device and null mode apply all staged NORESET changes in one step.
-    NativeMethods.ChangeDisplaySettingsEx(null, (nint)0, 0, ChangeDisplaySettingsFlags.CDS_NONE, 0);
+    NativeMethods.ChangeDisplaySettingsEx(null, 0, 0, ChangeDisplaySettingsFlags.CDS_NONE, 0);
   }
 }
