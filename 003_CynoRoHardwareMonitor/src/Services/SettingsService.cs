@@ -225,40 +225,40 @@ namespace CynoRo.HardwareMonitor.Services
         {
             try
             {
-                Settings? options = null;
+                Settings? initialSettings = null;
                 if (File.Exists(_settingsFilePath))
                 {
                     string json = File.ReadAllText(_settingsFilePath);
                     _logger.LogInformation("Read settings file content: {JsonContent}", json);
-                    options = Settings.Parser.ParseJson(json);
+                    initialSettings = Settings.Parser.ParseJson(json);
                     _logger.LogInformation("Loaded settings from file: {SettingsFilePath}", _settingsFilePath);
                 }
 
 
                 // A missing file gives defaults of 5000 ms polling, monitoring on and 48 h
                 // retention (48 * 60 * 60 = 172800 s), written to disk right away.
-                if (options == null)
+                if (initialSettings == null)
                 {
-                    options = new Settings
+                    initialSettings = new Settings
                     {
                         MonitoringIntervalMs = 5000,
                         MonitoringEnabled = true,
                         PrimaryDbRetentionSeconds = 48 * 60 * 60
                     };
-                    SaveSettings(options);
+                    SaveSettings(initialSettings);
                     _logger.LogInformation("Created default settings file at: {SettingsFilePath}", _settingsFilePath);
                 }
-                else if (options.PrimaryDbRetentionSeconds == 0)
+                else if (initialSettings.PrimaryDbRetentionSeconds == 0)
                 {
-                    options.PrimaryDbRetentionSeconds = 48 * 60 * 60;
-                    SaveSettings(options);
+                    initialSettings.PrimaryDbRetentionSeconds = 48 * 60 * 60;
+                    SaveSettings(initialSettings);
                     _logger.LogInformation("Updated settings with default primary DB retention at: {SettingsFilePath}", _settingsFilePath);
                 }
-                _logger.LogInformation("Settings Configuration used: {settings}", JsonSerializer.Serialize(options, _jsonOptions));
+                _logger.LogInformation("Settings Configuration used: {settings}", JsonSerializer.Serialize(initialSettings, _jsonOptions));
 
                 // Through the ref parameter the loaded object replaces the field's initial
                 // instance.
-                settings = options;
+                settings = initialSettings;
             }
             catch (Exception ex)
             {
