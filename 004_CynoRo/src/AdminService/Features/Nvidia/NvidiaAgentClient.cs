@@ -51,7 +51,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         _launcher = launcher ?? throw new ArgumentNullException(nameof(launcher));
         _transportFactory = transportFactory ?? throw new ArgumentNullException(nameof(transportFactory));
-        _pipeName = string.IsNullOrWhiteSpace(pipeName) ? "cynoro-nvidia" : pipeName;
+        _pipeName = string.IsNullOrWhiteSpace(pipeName) ? NvidiaAgentConstants.DefaultPipeName : pipeName;
         _serializerOptions = NvidiaAgentSerialization.CreateSerializerOptions();
     }
 
@@ -80,12 +80,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
                     continue;
                 }
 
-                JsonElement payloadElement;
-                if (response.Payload is JsonElement element)
-                {
-                    payloadElement = element;
-                }
-                else
+                if (response.Payload is not JsonElement payloadElement)
                 {
                     _logger.LogWarning("NVIDIA agent response did not contain a payload.");
                     continue;
@@ -599,8 +594,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
         // The caller's token is deliberately not linked in: once a request is written, the
         // matching response must be read or the next command would read a stale reply. Only the
         // fixed two-minute timeout can cancel the exchange.
-        var commandTimeout = AgentCommandTimeout;
-        using var commandTimeoutSource = new CancellationTokenSource(commandTimeout);
+        using var commandTimeoutSource = new CancellationTokenSource(AgentCommandTimeout);
         var agentCancellationToken = commandTimeoutSource.Token;
         var connection = await EnsureConnectionAsync(agentCancellationToken).ConfigureAwait(false);
         if (connection == null)
@@ -641,7 +635,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
         }
         catch (OperationCanceledException)
         {
-            _logger.LogWarning("NVIDIA agent command {Command} timed out after {TimeoutSeconds} seconds; resetting pipe state.", request.Command, commandTimeout.TotalSeconds);
+            _logger.LogWarning("NVIDIA agent command {Command} timed out after {TimeoutSeconds} seconds; resetting pipe state.", request.Command, AgentCommandTimeout.TotalSeconds);
             // The Core variant is used because the semaphore is already held; calling
             // ResetConnectionAsync here would deadlock on the non-reentrant semaphore.
             await ResetConnectionCoreAsync().ConfigureAwait(false);
