@@ -23,8 +23,7 @@ public class HardwareMonitorSettingsService : Gen.HardwareMonitorSettings.Hardwa
     public override Task<Settings> GetSettings(Empty request, ServerCallContext context)
     {
         _logger.LogInformation("GetSettings called");
-        var settings = _settingsService.Settings;
-        return Task.FromResult(settings);
+        return Task.FromResult(_settingsService.Settings);
     }
 
     /// <summary>

@@ -200,7 +200,7 @@ public class PrimaryDbReadService
         if (latestMetrics == null)
             return new RamMetricsResponse();
 
-        var result = new RamMetricsResponse
+        return new RamMetricsResponse
         {
             Ram = new RamWithMetrics
             {
@@ -217,7 +217,6 @@ public class PrimaryDbReadService
                 }
             }
         };
-        return result;
     }
 
     public async Task<RamMetricsListResponse> GetRamMetricsAsync()
@@ -260,7 +259,7 @@ public class PrimaryDbReadService
         if (latestMetrics == null)
             return new GpuMetricsResponse();
 
-        var result = new GpuMetricsResponse
+        return new GpuMetricsResponse
         {
             Gpu = new GpuWithMetrics
             {
@@ -280,7 +279,6 @@ public class PrimaryDbReadService
                 }
             }
         };
-        return result;
     }
 
     public async Task<GpuMetricsListResponse> GetGpuMetricsAsync()
@@ -323,7 +321,7 @@ public class PrimaryDbReadService
         if (latestMetrics == null)
             return new DiskMetricsResponse();
 
-        var result = new DiskMetricsResponse
+        return new DiskMetricsResponse
         {
             Disk = new DiskWithMetrics
             {
@@ -340,7 +338,6 @@ public class PrimaryDbReadService
                 }
             }
         };
-        return result;
     }
 
     public async Task<DiskMetricsListResponse> GetDiskMetricsAsync()
@@ -383,7 +380,7 @@ public class PrimaryDbReadService
         if (latestMetrics == null)
             return new NetworkMetricsResponse();
 
-        var result = new NetworkMetricsResponse
+        return new NetworkMetricsResponse
         {
             Network = new NetworkWithMetrics
             {
@@ -399,7 +396,6 @@ public class PrimaryDbReadService
                 }
             }
         };
-        return result;
     }
 
     public async Task<NetworkMetricsListResponse> GetNetworkMetricsAsync()
@@ -421,7 +417,7 @@ public class PrimaryDbReadService
     /// </summary>
     public async Task<AllMetricsResponse> GetAllMetricsAsync()
     {
-        var result = new AllMetricsResponse
+        return new AllMetricsResponse
         {
             Cpu = await GetCpuMetricsAsync(),
             Ram = await GetRamMetricsAsync(),
@@ -429,7 +425,6 @@ public class PrimaryDbReadService
             Disk = await GetDiskMetricsAsync(),
             Network = await GetNetworkMetricsAsync()
         };
-        return result;
     }
 
     /// <summary>
@@ -1094,7 +1089,7 @@ public class PrimaryDbReadService
     // ReSharper disable once InconsistentNaming
     public async Task<HistoricalMetrics> GetHistoricalMetricsAsync(DateTime? fromTimestamp, DateTime? toTimestamp)
     {
-        var result = new HistoricalMetrics
+        return new HistoricalMetrics
         {
             Cpu = await GetHistoricalCpuMetricsAsync(fromTimestamp, toTimestamp),
             Ram = await GetHistoricalRamMetricsAsync(fromTimestamp, toTimestamp),
@@ -1102,7 +1097,5 @@ public class PrimaryDbReadService
             Disk = await GetHistoricalDiskMetricsAsync(fromTimestamp, toTimestamp),
             Network = await GetHistoricalNetworkMetricsAsync(fromTimestamp, toTimestamp)
         };
-
-        return result;
     }
 }
