@@ -91,8 +91,7 @@ public static class NvidiaAgentPayloadHelper
         // Base64 text is decoded before parsing so its format error surfaces with its own message;
         // when BinaryBase64 is null or whitespace, binary stays null and the parser receives only
         // the text form.
-        var raw = NvidiaPayloadParser.Resolve(binary, payload.Text);
-        return raw;
+        return NvidiaPayloadParser.Resolve(binary, payload.Text);
     }
 
     /// <summary>
