@@ -79,8 +79,7 @@ public class GlobalKeyboardHook : IDisposable
   {
     using var curProcess = Process.GetCurrentProcess();
     using var curModule = curProcess.MainModule;
-    var mh = PInvoke.GetModuleHandle(curModule?.ModuleName);
-    return PInvoke.SetWindowsHookEx(WINDOWS_HOOK_ID.WH_KEYBOARD_LL, proc, mh, 0);
+    return PInvoke.SetWindowsHookEx(WINDOWS_HOOK_ID.WH_KEYBOARD_LL, proc, PInvoke.GetModuleHandle(curModule?.ModuleName), 0);
   }
 
   LRESULT HookProc(int nCode, WPARAM wParam, LPARAM lParam)
