@@ -155,12 +155,12 @@ public partial class TestpatternView
         }
     }
 
-    private static Color LevelColor(LevelType type, byte v) => type switch
+    private static Color LevelColor(LevelType type, byte level) => type switch
     {
-        LevelType.Red => Color.FromRgb(v, 0, 0),
-        LevelType.Green => Color.FromRgb(0, v, 0),
-        LevelType.Blue => Color.FromRgb(0, 0, v),
-        _ => Color.FromRgb(v, v, v)
+        LevelType.Red => Color.FromRgb(level, 0, 0),
+        LevelType.Green => Color.FromRgb(0, level, 0),
+        LevelType.Blue => Color.FromRgb(0, 0, level),
+        _ => Color.FromRgb(level, level, level)
     };
 
     private Line AddLine(double x1, double y1, double x2, double y2)
