@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using CynoRo.Nvidia.AgentProtocol;
 using Vanara.PInvoke;
 
 namespace CynoRo.AdminService.Features.Nvidia;
@@ -155,11 +156,6 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
             Path.Combine(baseDir, "NvidiaAgent", "CynoRo.NvidiaAgent.exe"),
             Path.Combine(baseDir, "..", "NvidiaAgent", "CynoRo.NvidiaAgent.exe"),
             Path.GetFullPath(Path.Combine(baseDir, "../../../../CynoRo.NvidiaAgent/bin/Debug/net8.0/CynoRo.NvidiaAgent.exe")),
-            Path.GetFullPath(Path.Combine(baseDir, "../../../../CynoRo.NvidiaAgent/bin/Release/net8.0/CynoRo.NvidiaAgent.exe")),
-            Path.Combine(baseDir, "CynoRo.NvidiaAgent.exe"),
-            Path.Combine(baseDir, "NvidiaAgent", "CynoRo.NvidiaAgent.exe"),
-            Path.Combine(baseDir, "..", "NvidiaAgent", "CynoRo.NvidiaAgent.exe"),
-            Path.GetFullPath(Path.Combine(baseDir, "../../../../CynoRo.NvidiaAgent/bin/Debug/net8.0/CynoRo.NvidiaAgent.exe")),
             Path.GetFullPath(Path.Combine(baseDir, "../../../../CynoRo.NvidiaAgent/bin/Release/net8.0/CynoRo.NvidiaAgent.exe"))
         };
 
@@ -181,7 +177,7 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
     private static string CreateAgentArguments(string pipeName, int? managerPid)
     {
         var resolvedManagerPid = managerPid is > 0 ? managerPid.Value : Environment.ProcessId;
-        string[] args = ["--pipe", QuoteArgument(pipeName), "--manager-pid", resolvedManagerPid.ToString(CultureInfo.InvariantCulture)];
+        string[] args = [NvidiaAgentConstants.PipeArgument, QuoteArgument(pipeName), NvidiaAgentConstants.ManagerPidArgument, resolvedManagerPid.ToString(CultureInfo.InvariantCulture)];
         return string.Join(' ', args);
     }
 
@@ -332,8 +328,7 @@ public sealed class NvidiaAgentLauncher : INvidiaAgentLauncher
         /// </summary>
         private static string BuildWin32Error(string operation)
         {
-            var errorCode = Marshal.GetLastWin32Error();
-            return BuildWin32Error(operation, errorCode);
+            return BuildWin32Error(operation, Marshal.GetLastWin32Error());
         }
 
         private static string BuildWin32Error(string operation, int errorCode)
