@@ -13,7 +13,7 @@ public sealed class Broadcaster<T>
     /// <summary>
     /// Each subscriber has its own channel, so a slow reader only loses its own messages.
     /// </summary>
-    private readonly ConcurrentDictionary<Guid, Channel<T>> _subscriber = new();
+    private readonly ConcurrentDictionary<Guid, Channel<T>> _subscribers = new();
     /// <summary>
     /// At 512 queued items the oldest is dropped, which favours fresh readings over a complete
     /// history for slow clients.
@@ -37,7 +37,7 @@ public sealed class Broadcaster<T>
 
         // A collision of a freshly generated Guid is not expected; the check only guards against a
         // silent overwrite.
-        if (!_subscriber.TryAdd(id, channel))
+        if (!_subscribers.TryAdd(id, channel))
             throw new InvalidOperationException("Failed to add subscriber channel.");
 
         return (id, channel.Reader);
@@ -51,7 +51,7 @@ public sealed class Broadcaster<T>
     {
         // Completing the writer ends the reader's enumeration, so a streaming call waiting on it
         // finishes.
-        if (_subscriber.TryRemove(id, out var channel))
+        if (_subscribers.TryRemove(id, out var channel))
             channel.Writer.TryComplete();
     }
 
@@ -61,7 +61,7 @@ public sealed class Broadcaster<T>
     /// <param name="item">The message to broadcast to all subscribers.</param>
     public void Publish(T item)
     {
-        foreach (var kv in _subscriber)
+        foreach (var kv in _subscribers)
         {
             var w = kv.Value.Writer;
 
@@ -78,10 +78,10 @@ public sealed class Broadcaster<T>
     /// <param name="error">Optional error to propagate to subscribers.</param>
     public void Complete(Exception? error = null)
     {
-        foreach (var kv in _subscriber)
+        foreach (var kv in _subscribers)
             kv.Value.Writer.TryComplete(error);
         // Clear happens after completing, so a subscriber added in between is removed without
         // being completed.
-        _subscriber.Clear();
+        _subscribers.Clear();
     }
 }
