@@ -5,7 +5,7 @@ using CynoRo.AdminService.Grpc;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DisplaySyncServiceBaseOverride = CynoRo.AdminService.Grpc.DisplaySyncService.DisplaySyncServiceBase;
+using DisplaySyncServiceBase = CynoRo.AdminService.Grpc.DisplaySyncService.DisplaySyncServiceBase;
 using PbSyncSystemStatus = CynoRo.AdminService.Grpc.SyncSystemStatus;
 using PbSyncOperationResponse = CynoRo.AdminService.Grpc.SyncOperationResponse;
 using PbSyncIncomingSignalStatus = CynoRo.AdminService.Grpc.SyncIncomingSignalStatus;
@@ -19,7 +19,7 @@ using PbSyncWarning = CynoRo.AdminService.Grpc.SyncWarning;
 
 namespace CynoRo.AdminService.Features.DisplaySync;
 
-public sealed class DisplaySyncGrpcService : DisplaySyncServiceBaseOverride
+public sealed class DisplaySyncGrpcService : DisplaySyncServiceBase
 {
     private readonly IDisplaySyncProvider _displaySyncProvider;
     private readonly ILogger<DisplaySyncGrpcService> _logger;
