@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Threading;
+using static CynoRo.AdminService.Features.DisplaySync.NvapiSyncCodes;
 
 namespace CynoRo.AdminService.Features.DisplaySync;
 
@@ -133,7 +134,7 @@ internal static class NvapiSyncDirect
 
             // A display counts as active when its role is anything other than "none", meaning it
             // is a server or a client.
-            var anyActiveDisplay = topology.Displays.Any(display => !string.Equals(display.SyncRoleCode, "none", StringComparison.OrdinalIgnoreCase));
+            var anyActiveDisplay = topology.Displays.Any(display => !string.Equals(display.SyncRoleCode, SyncRoleNone, StringComparison.OrdinalIgnoreCase));
             // If the control query failed, the source is treated as unknown. The mode then reads
             // "active" rather than guessing framelock or genlock.
             var syncModeCode = DeriveSyncModeCode(controlStatus == NvapiOk ? syncSource : null, anyActiveDisplay);
@@ -562,15 +563,15 @@ internal static class NvapiSyncDirect
                 display.DisplayId,
                 display.IsMasterable,
                 display.SyncState == NvapiGSyncDisplaySyncState.Slave
-                    ? "client"
+                    ? SyncRoleClient
                     : display.SyncState == NvapiGSyncDisplaySyncState.Master
-                        ? "server"
-                        : "none",
+                        ? SyncRoleServer
+                        : SyncRoleNone,
                 display.SyncState == NvapiGSyncDisplaySyncState.Slave
-                    ? "client"
+                    ? DisplayStateClient
                     : display.SyncState == NvapiGSyncDisplaySyncState.Master
-                        ? "server"
-                        : "unsynced"))
+                        ? DisplayStateServer
+                        : DisplayStateUnsynced))
             .ToArray();
 
         return new NvapiTopologyResult(gpuInfos, displayInfos);
@@ -1119,9 +1120,9 @@ internal static class NvapiSyncDirect
             // checked.
             var desiredObserved = handleSnapshots.Any(snapshot =>
                 snapshot.DisplayStates.TryGetValue(serverDisplayId, out var serverState) &&
-                string.Equals(serverState, "server", StringComparison.OrdinalIgnoreCase)) &&
+                string.Equals(serverState, DisplayStateServer, StringComparison.OrdinalIgnoreCase)) &&
                 clientIds.All(clientId => handleSnapshots.Any(snapshot => snapshot.DisplayStates.TryGetValue(clientId, out var clientState) &&
-                                          string.Equals(clientState, "client", StringComparison.OrdinalIgnoreCase)));
+                                          string.Equals(clientState, DisplayStateClient, StringComparison.OrdinalIgnoreCase)));
 
             var houseSyncObserved = !requireExternalSignal || handleSnapshots.Any(snapshot => snapshot.HouseSyncPresent);
             var signalObserved = handleSnapshots.Any(snapshot => snapshot.AnySyncSignal);
@@ -1217,9 +1218,9 @@ internal static class NvapiSyncDirect
         {
             var direction = parameters.Rj45Io[index] switch
             {
-                NvapiGSyncRj45Io.Input => "input",
-                NvapiGSyncRj45Io.Output => "output",
-                _ => "unused",
+                NvapiGSyncRj45Io.Input => PortDirectionInput,
+                NvapiGSyncRj45Io.Output => PortDirectionOutput,
+                _ => PortDirectionUnused,
             };
 
             ports.Add(new NvapiSyncPortInfo(
@@ -1235,15 +1236,15 @@ internal static class NvapiSyncDirect
     {
         if (!anyActiveDisplay)
         {
-            return "off";
+            return SyncModeOff;
         }
 
         // When displays are active but the source could not be read, the mode is "active".
         return source switch
         {
-            NvapiGSyncSyncSource.VSync => "framelock",
-            NvapiGSyncSyncSource.HouseSync => "genlock",
-            _ => "active",
+            NvapiGSyncSyncSource.VSync => SyncModeFrameLock,
+            NvapiGSyncSyncSource.HouseSync => SyncModeGenlock,
+            _ => SyncModeActive,
         };
     }
 
@@ -1251,14 +1252,14 @@ internal static class NvapiSyncDirect
     {
         if (!anyActiveDisplay || source is null)
         {
-            return "none";
+            return SyncSourceNone;
         }
 
         return source switch
         {
-            NvapiGSyncSyncSource.VSync => "vsync",
-            NvapiGSyncSyncSource.HouseSync => "house_sync",
-            _ => "unknown",
+            NvapiGSyncSyncSource.VSync => SyncSourceVsync,
+            NvapiGSyncSyncSource.HouseSync => SyncSourceHouseSync,
+            _ => SyncSourceUnknown,
         };
     }
 
@@ -1271,7 +1272,7 @@ internal static class NvapiSyncDirect
         if (statusParameters is not null && statusParameters.Value.HouseSyncPresent)
         {
             return new NvapiSyncIncomingSignalInfo(
-                "house_sync",
+                SignalHouseSync,
                 true,
                 NormalizeReportedSyncFrequency(statusParameters.Value.HouseSyncIncoming));
         }
@@ -1279,7 +1280,7 @@ internal static class NvapiSyncDirect
         if (statusParameters is not null && statusParameters.Value.HouseSyncIncoming > 0)
         {
             return new NvapiSyncIncomingSignalInfo(
-                "house_sync",
+                SignalHouseSync,
                 true,
                 NormalizeReportedSyncFrequency(statusParameters.Value.HouseSyncIncoming));
         }
@@ -1292,7 +1293,7 @@ internal static class NvapiSyncDirect
             statusParameters.Value.RefreshRate > 0)
         {
             return new NvapiSyncIncomingSignalInfo(
-                "framelock",
+                SignalFrameLock,
                 true,
                 NormalizeReportedSyncFrequency(statusParameters.Value.RefreshRate));
         }
@@ -1318,28 +1319,28 @@ internal static class NvapiSyncDirect
     {
         if (!anyActiveDisplay)
         {
-            return "off";
+            return LockStateOff;
         }
 
         // The checks run in order: no active display gives "off", any locked GPU gives "locked",
         // then a signal without a lock gives "signal_present", and anything else gives "unlocked".
         if (gpuStatuses.Any(status => status.IsSynced))
         {
-            return "locked";
+            return LockStateLocked;
         }
 
         // In genlock, a house signal that is present counts even when no GPU reports one.
-        if (string.Equals(syncModeCode, "genlock", StringComparison.OrdinalIgnoreCase) && incomingSync?.IsPresent == true)
+        if (string.Equals(syncModeCode, SyncModeGenlock, StringComparison.OrdinalIgnoreCase) && incomingSync?.IsPresent == true)
         {
-            return "signal_present";
+            return LockStateSignalPresent;
         }
 
         if (gpuStatuses.Any(status => status.IsSyncSignalAvailable))
         {
-            return "signal_present";
+            return LockStateSignalPresent;
         }
 
-        return "unlocked";
+        return LockStateUnlocked;
     }
 
     /// <summary>
@@ -1380,11 +1381,11 @@ internal static class NvapiSyncDirect
         // values then keep their framelock defaults.
         switch (mode.Trim().ToLowerInvariant())
         {
-            case "framelock":
+            case SyncModeFrameLock:
                 syncSource = NvapiGSyncSyncSource.VSync;
                 modeLabel = "Framelock";
                 return true;
-            case "genlock":
+            case SyncModeGenlock:
                 syncSource = NvapiGSyncSyncSource.HouseSync;
                 modeLabel = "Genlock";
                 return true;

@@ -198,7 +198,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
 
         // Every mode except "framelock", including genlock and unknown modes, requires a non-zero
         // server display.
-        var hasServer = !string.Equals(mode, "framelock", StringComparison.OrdinalIgnoreCase);
+        var hasServer = !string.Equals(mode, NvapiSyncCodes.SyncModeFrameLock, StringComparison.OrdinalIgnoreCase);
         if (hasServer)
         {
             if (serverDisplayId is null or 0)
@@ -210,7 +210,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
         // This applies only to framelock without a server: it needs at least one client. Genlock
         // may have an empty client list.
         if (serverDisplayId is null
-            && !string.Equals(mode, "genlock", StringComparison.OrdinalIgnoreCase)
+            && !string.Equals(mode, NvapiSyncCodes.SyncModeGenlock, StringComparison.OrdinalIgnoreCase)
             && clientDisplayIds.Count == 0)
         {
             throw new ArgumentException("At least one client display must be specified.", nameof(clientDisplayIds));
@@ -716,7 +716,7 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
     }
 
     private static string FormatSyncModeLabel(string mode) =>
-        string.Equals(mode, "genlock", StringComparison.OrdinalIgnoreCase) ? "Genlock" : "Frame lock";
+        string.Equals(mode, NvapiSyncCodes.SyncModeGenlock, StringComparison.OrdinalIgnoreCase) ? "Genlock" : "Frame lock";
 
     private static class DisplayMapper
     {
