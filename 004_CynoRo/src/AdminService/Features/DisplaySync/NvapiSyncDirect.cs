@@ -212,7 +212,7 @@ internal static class NvapiSyncDirect
         // Framelock without a server needs at least one client. A framelock request with a server
         // may have no clients.
         var requireLocalClients = syncSource == NvapiGSyncSyncSource.VSync && !hasLocalServer;
-        // This is checked again after filtering at 224, because zeros and the server's own ID may
+        // This is checked again after filtering below, because zeros and the server's own ID may
         // leave no client.
         if (requireLocalClients && clientDisplayIds.Count == 0)
         {
@@ -411,16 +411,16 @@ internal static class NvapiSyncDirect
 
         Thread.Sleep(GenlockSettleDelayMs);
 
-        preApplyResult = ConfigureControlParametersForHandles(handles, NvapiGSyncSyncSource.HouseSync, preserveExistingParameters: true);
-        if (!preApplyResult.Success)
+        var reaffirmResult = ConfigureControlParametersForHandles(handles, NvapiGSyncSyncSource.HouseSync, preserveExistingParameters: true);
+        if (!reaffirmResult.Success)
         {
-            return new NvapiSyncMutationResult(false, "Failed to reassert House sync after topology apply: " + preApplyResult.Message);
+            return new NvapiSyncMutationResult(false, "Failed to reassert House sync after topology apply: " + reaffirmResult.Message);
         }
 
-        preAdjustResult = AdjustSyncDelays(handles);
-        if (!preAdjustResult.Success)
+        var readjustResult = AdjustSyncDelays(handles);
+        if (!readjustResult.Success)
         {
-            return new NvapiSyncMutationResult(false, "Failed to readjust sync delay after topology apply: " + preAdjustResult.Message);
+            return new NvapiSyncMutationResult(false, "Failed to readjust sync delay after topology apply: " + readjustResult.Message);
         }
 
         // Only genlock is verified. Framelock reports success once the calls return OK.
@@ -1111,7 +1111,7 @@ internal static class NvapiSyncDirect
                 .ToList();
 
             // Each condition is met if any one board shows it, not every board. Only the error
-            // check at 1012 requires all boards.
+            // check below requires all boards.
             var sourceObserved = handleSnapshots.Any(snapshot =>
                 snapshot.ControlSource == expectedSource);
 
