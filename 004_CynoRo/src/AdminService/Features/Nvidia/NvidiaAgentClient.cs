@@ -198,8 +198,8 @@ public sealed class NvidiaAgentClient : INvidiaProvider, IAsyncDisposable
 
         // Every mode except "framelock", including genlock and unknown modes, requires a non-zero
         // server display.
-        var hasServer = !string.Equals(mode, NvapiSyncCodes.SyncModeFrameLock, StringComparison.OrdinalIgnoreCase);
-        if (hasServer)
+        var requiresServer = !string.Equals(mode, NvapiSyncCodes.SyncModeFrameLock, StringComparison.OrdinalIgnoreCase);
+        if (requiresServer)
         {
             if (serverDisplayId is null or 0)
             {
